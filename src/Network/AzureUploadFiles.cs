@@ -1,0 +1,85 @@
+using System;
+using System.Threading.Tasks;
+using Syrovex.Models;
+using Syrovex.Utils;
+using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.File;
+
+namespace Syrovex.Network
+{
+    public class AzureUploadFiles
+    {
+        private static AzureUploadFiles uploadFilesAPI;
+        public static AzureUploadFiles GetInstance
+        {
+            get
+            {
+                if (uploadFilesAPI == null)
+                    uploadFilesAPI = new AzureUploadFiles();
+                return uploadFilesAPI;
+            }
+        }
+
+        /// <summary>
+        /// Uploads the file to "&lt;server folder&gt;/&lt;device id&gt;" in the named share;
+        /// returns true even when the share does not exist.
+        /// </summary>
+        public async Task<bool> GetFileStreamFromStorageAsync(string shareName, FileInfoModel fileInfo)
+        {
+            try
+            {
+                string directoryRef = GetServerFolderPath();
+                int deviceId = LocalPropertiesStorage.GetDeviceId();
+
+                CloudStorageAccount storageAccount = CloudStorageAccount.Parse("DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>");
+                CloudFileClient fileClient = storageAccount.CreateCloudFileClient();
+
+                //Get Share reference Name using Storage account
+                CloudFileShare share = fileClient.GetShareReference(shareName);
+                if (await share.ExistsAsync())
+                {
+                    CloudFileDirectory rootDir = share.GetRootDirectoryReference();
+                    // For example, Dev with device 42 gives "Device_Data/Dev/42".
+                    CloudFileDirectory sampleDir = rootDir.GetDirectoryReference(directoryRef + "/" + deviceId.ToString());
+                    bool fileCreated = await sampleDir.CreateIfNotExistsAsync();
+                    CloudFile cloudFile = sampleDir.GetFileReference(fileInfo.Name);
+                    // The upload task is not awaited, so true is returned before the upload
+                    // finishes and upload errors are not caught here.
+                    Task upload = cloudFile.UploadFromStreamAsync(fileInfo.stream);
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                Logging.LogException(e);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Any server type other than Dev or Staging maps to the Live folder.
+        /// </summary>
+        private string GetServerFolderPath()
+        {
+            string serverFolderPath = "";
+            ServerType serverType = WebServerSettings.GetServerType();
+
+            switch (serverType)
+            {
+                case ServerType.Dev:
+                    serverFolderPath = "Device_Data/Dev";
+                    break;
+
+                case ServerType.Staging:
+                    serverFolderPath = "Device_Data/Staging";
+                    break;
+
+                default:
+                    serverFolderPath = "Device_Data/Live";
+                    break;
+            }
+
+            return serverFolderPath;
+        }
+    }
+}

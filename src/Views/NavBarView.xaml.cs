@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views
+{
+    public partial class NavBarView : ContentView
+    {
+        /// <summary>
+        /// Layout and bindings come from the matching XAML; this only loads it.
+        /// </summary>
+        public NavBarView()
+        {
+            InitializeComponent();
+        }
+    }
+}
