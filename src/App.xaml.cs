@@ -16,6 +16,7 @@ using System;
 using System.Threading.Tasks;
 using Syrovex.Helper;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace Syrovex
 {
     public partial class App : PrismApplication
@@ -59,6 +60,12 @@ namespace Syrovex
         #endregion Contructors
 
         #region Methods
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            RegisterServices(containerRegistry);
+            RegisterForNavigation(containerRegistry);
+        }
+
         private void RegisterServices(IContainerRegistry containerRegistry)
         {
             // Registers the popup-aware navigation service, so popup views can be opened through
@@ -72,6 +79,16 @@ namespace Syrovex
             containerRegistry.RegisterSingleton<AppSettingsRepository>(x => AppSettingsRepository.GetInstance());
             containerRegistry.RegisterSingleton<DeviceInfoHelper>(x => DeviceInfoHelper.GetInstance);
             containerRegistry.RegisterSingleton<IAppSettingsService, AppSettingsService>();
+            containerRegistry.RegisterSingleton<IDynamicAlertService, DynamicAlertService>();
+            containerRegistry.RegisterSingleton<IFacialRecognitionService, FacialRecognitionService>();
+            containerRegistry.RegisterSingleton<IFaceDetectionService, FaceDetectionService>();
+            containerRegistry.RegisterSingleton<IFaceRecognitionSignInOutService, FaceRecognitionSignInOutService>();
+            containerRegistry.RegisterSingleton<IConsoleLogger, ConsoleLogger>();
+            containerRegistry.RegisterSingleton<ISignInSignOutService, SignInSignOutService>();
+            containerRegistry.RegisterSingleton<IDataService, DataService>();
+            containerRegistry.RegisterSingleton<ILocalStorageService, LocalStorageService>();
+            containerRegistry.RegisterSingleton<IModelMapper, ModelMapper>();
+            containerRegistry.RegisterSingleton<ICommonService, CommonService>();
         }
 
         private void RegisterForNavigation(IContainerRegistry containerRegistry)
@@ -89,6 +106,53 @@ namespace Syrovex
 
             //Popups
             containerRegistry.RegisterForNavigation<QualificationPopupView, QualificationPopupViewModel>();
+
+            containerRegistry.RegisterForNavigation<SignInOutPage, SignInOutPageViewModel>();
+            containerRegistry.RegisterForNavigation<PinNumberInputPage, PinNumberInputPageViewModel>();
+            containerRegistry.RegisterForNavigation<UnidentifiedFingerprintPage, ViewModels.UserEnrollment.UnidentifiedFingerprintPageViewModel>();
+            containerRegistry.RegisterForNavigation<FaceRecognitionSignInOutPage, FaceRecognitionSignInOutPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.ProjectSignInOut.ProjectSignInOutPage, ProjectSignInOutPageViewModel>();
+            containerRegistry.RegisterForNavigation<DataProtectionStatementPage, DataProtectionStatementPageViewModel>();
+            containerRegistry.RegisterForNavigation<PPEPage, PPEPageViewModel>();
+            containerRegistry.RegisterForNavigation<CarbonCapturePage, CarbonCapturePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.WorkBreakStructure.WorkBreakStructurePage, WorkBreakStructurePageViewModel>();
+            containerRegistry.RegisterForNavigation<LabourTrackingPage, LabourTrackingPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.InOutFinish.SignInOutCameraPage, SignInOutCameraPageViewModel>();
+            containerRegistry.RegisterForNavigation<SigninDetailPage, SigninDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<FirstSyncPage, FirstSyncPageViewModel>();
+            containerRegistry.RegisterForNavigation<ErrorMessagePage, ErrorMessagePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.RegisterDevice.DeviceRegistrationPage, DeviceRegistrationPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Home.HomePage, HomePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.OnSite.OnSitePage, OnSitePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Sync.SyncPage, SyncPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.DeviceInfo.DeviceInfoPage, DeviceInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Setting.SettingsPage, SettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<SyncDescriptionPage, SyncDescriptionPageViewModel>();
+            containerRegistry.RegisterForNavigation<DeviceLogsPage, DeviceLogsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Evacuation.EvacuationTypePage, ViewModels.Evacuation.EvacuationTypePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Evacuation.EvacuationUserListPage, ViewModels.Evacuation.EvacuationUserListPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Evacuation.EvacuationAllUserListPage, ViewModels.Evacuation.EvacuationAllUserListPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Evacuation.UserSignaturePage, ViewModels.Evacuation.UserSignaturePageViewModel>();
+            containerRegistry.RegisterForNavigation<FPUserVerifyPage, FPUserVerifyPageViewModel>();
+            containerRegistry.RegisterForNavigation<ManualUserSearchPage, ManualUserSearchPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.ReportFailedSignInOut.ReportFailedSignInOutPage, ReportFailedSignInOutPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminOptionsPage, AdminOptionsPageViewModel>();
+            containerRegistry.RegisterForNavigation<ChangeProjectPage, ChangeProjectPageViewModel>();
+            containerRegistry.RegisterForNavigation<ChangeServerPage, ChangeServerPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.SearchOperative.SearchOperativePage, ViewModels.UserEnrollment.SearchOperativePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.AddNewOperativePage, ViewModels.UserEnrollment.AddNewOperativePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.ContractorSearchPage, ViewModels.UserEnrollment.ContractorSearchPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.OperativeTypePage, ViewModels.UserEnrollment.OperativeTypePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.TradeTypePage, ViewModels.UserEnrollment.TradeTypePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.FingerprintCaptureGuidePage, ViewModels.UserEnrollment.FingerprintCaptureGuidePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.FingerSelectionPage, ViewModels.UserEnrollment.FingerSelectionPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.FingerprintCapturePage, ViewModels.UserEnrollment.FingerprintCapturePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.FaceTemplatePage, ViewModels.UserEnrollment.FaceTemplatePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.PhotoCapture.PhotoCapturePage, ViewModels.UserEnrollment.PhotoCapturePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.OperativeCSCSCard.OperativeCSCSCardPage, ViewModels.UserEnrollment.OperativeCSCSCardPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.UserEnrollment.MifareScanPage, ViewModels.UserEnrollment.MifareScanPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.EditOperativeDetails.SelectOperativeToEditPage, ViewModels.EditOperativeDetails.SelectOperativeToEditPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.EditOperativeDetails.OptionsToEditPage, ViewModels.EditOperativeDetails.OptionsToEditPageViewModel>();
         }
 
         public Task AppDisplayAlert(string message)

@@ -12,8 +12,6 @@ using Syrovex.Helper;
 using Syrovex.Services;
 using Syrovex.Database.Tables;
 using System.Timers;
-using Syrovex.Services.Platform;
-using Syrovex.Database.Services;
 
 namespace Syrovex.Data
 
@@ -42,7 +40,7 @@ namespace Syrovex.Data
             LocalPropertiesStorage.WriteInLocalLog("SyncService -> setSyncTimeoutTimer() -> SyncTimeout " + (AppSettingsRepository.GetInstance().SyncTimerTimeout / Constants.MILLISECOND_PER_MINUTE).ToString() + " minutes");
         }
 
-        private Timer syncTimeoutTimer = new Timer();
+        private System.Timers.Timer syncTimeoutTimer = new System.Timers.Timer();
         /// <summary>
         /// Runs on a thread-pool thread when the timeout elapses and asks the sync helper to
         /// cancel, using the token stored by the progress handler.

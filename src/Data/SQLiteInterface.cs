@@ -36,7 +36,7 @@ namespace Syrovex.Data
         {
             // DONE and ROW count as success because step results pass through this same check.
             if (sqlite_return_code != raw.SQLITE_OK && sqlite_return_code != raw.SQLITE_DONE && sqlite_return_code != raw.SQLITE_ROW)
-                throw new Exception("SQLite Exception: " + raw.sqlite3_errmsg(sqlite_db));
+                throw new Exception("SQLite Exception: " + raw.sqlite3_errmsg(sqlite_db).utf8_to_string());
         }
 
         static string QuoteIdentifier(string name)
@@ -84,7 +84,7 @@ namespace Syrovex.Data
             CheckReturnCode(db, rc);
             while ((rc = raw.sqlite3_step(selector)) == raw.SQLITE_ROW)
             {
-                tables.Add(raw.sqlite3_column_text(selector, 0));
+                tables.Add(raw.sqlite3_column_text(selector, 0).utf8_to_string());
             }
             // A failing step ends the loop, and this call turns it into an exception instead of a
             // short list.
@@ -110,11 +110,11 @@ namespace Syrovex.Data
                 {
                     mod.Table = tableName;
 
-                    string colname = raw.sqlite3_column_text(colselector, 1);
+                    string colname = raw.sqlite3_column_text(colselector, 1).utf8_to_string();
                     // z_rv is skipped, so column indexes in the model exclude it.
                     if (colname == "z_rv")
                         continue;
-                    string coltype = raw.sqlite3_column_text(colselector, 2);
+                    string coltype = raw.sqlite3_column_text(colselector, 2).utf8_to_string();
                     int notnull = raw.sqlite3_column_int(colselector, 3);
                     int pk = raw.sqlite3_column_int(colselector, 5);
                     mod.SetColumnProperties(ii, colname, coltype, notnull == 1, pk == 1);
@@ -197,7 +197,7 @@ namespace Syrovex.Data
                     int zrv_shift = 1;
                     for (int i = 1; i < colCount; i++)
                     {
-                        string colname = raw.sqlite3_column_name(select_row, i);
+                        string colname = raw.sqlite3_column_name(select_row, i).utf8_to_string();
                         if (colname == "z_rv")
                         {
                             zrv_shift += 1;
@@ -214,7 +214,7 @@ namespace Syrovex.Data
                         }
                         else
                         {
-                            mod.SetColumnValue(i - zrv_shift, raw.sqlite3_column_text(select_row, i));
+                            mod.SetColumnValue(i - zrv_shift, raw.sqlite3_column_text(select_row, i).utf8_to_string());
                         }
                     }
                     // Freshly loaded values must not count as edits when saved.
@@ -360,11 +360,11 @@ namespace Syrovex.Data
                 if ((rc = raw.sqlite3_step(selector)) == raw.SQLITE_ROW)
                 {
                     sp.RowID = raw.sqlite3_column_int(selector, 0);
-                    sp.URL = raw.sqlite3_column_text(selector, 1);
-                    sp.DBFile = raw.sqlite3_column_text(selector, 2);
+                    sp.URL = raw.sqlite3_column_text(selector, 1).utf8_to_string();
+                    sp.DBFile = raw.sqlite3_column_text(selector, 2).utf8_to_string();
                     sp.SendAuth = raw.sqlite3_column_int(selector, 3) == 1;
-                    sp.Scheme = raw.sqlite3_column_text(selector, 4);
-                    sp.User = raw.sqlite3_column_text(selector, 5);
+                    sp.Scheme = raw.sqlite3_column_text(selector, 4).utf8_to_string();
+                    sp.User = raw.sqlite3_column_text(selector, 5).utf8_to_string();
                 }
                 CheckReturnCode(db, rc);
             }
@@ -448,7 +448,7 @@ namespace Syrovex.Data
             while ((rc = raw.sqlite3_step(selector)) == raw.SQLITE_ROW)
             {
                 string description = "";
-                string table = raw.sqlite3_column_text(selector, 0);
+                string table = raw.sqlite3_column_text(selector, 0).utf8_to_string();
                 try
                 {
                     string syncTable = QuoteIdentifier("zumero_sync_" + table);
@@ -468,7 +468,7 @@ END", out stmt);
                     if (src != raw.SQLITE_OK) continue;
                     while ((src = raw.sqlite3_step(stmt)) == raw.SQLITE_ROW)
                     {
-                        description = raw.sqlite3_column_text(stmt, 0);
+                        description = raw.sqlite3_column_text(stmt, 0).utf8_to_string();
                     }
                 }
                 catch (Exception)

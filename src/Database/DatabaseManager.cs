@@ -3490,7 +3490,7 @@ namespace Syrovex.Database
             return null;
         }
 
-        internal async Task<OperativeDetailModel> GetRegisteredCardNumberHolders(string cardNumber, bool isEnroll, bool includeInactive)
+        internal async Task<OperativeDetailModel> GetRegisteredCardNumberHolders(string cardNumber, bool isEnroll, bool includeInactive = false)
         {
             OperativeDetailModel user = new OperativeDetailModel();
             try

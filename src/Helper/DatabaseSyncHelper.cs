@@ -324,7 +324,7 @@ namespace Syrovex.Helper {
                     deviceSyncLogTable.sync_status = syncStatus;
                     deviceSyncLogTable.sync_log = syncLogs;
 
-                    deviceSyncLogTable.sync_stop_time = AppDateTime.GetCurrentDateTimeString();
+                    deviceSyncLogTable.sync_stop_time = AppDateTime.GetCurrentDateTimeString("yyyy-MM-dd HH:mm:ss");
                     deviceSyncLogTable.sync_running_time = AppDateTime.GetDateTimeDifference(deviceSyncLogTable.sync_start_time, deviceSyncLogTable.sync_stop_time);
                     await SyncLogsTableManager.GetInstance().InsertRow(deviceSyncLogTable);
                     // Old rows are pruned only after the new row is inserted.

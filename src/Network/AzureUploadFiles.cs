@@ -31,7 +31,10 @@ namespace Syrovex.Network
                 string directoryRef = GetServerFolderPath();
                 int deviceId = LocalPropertiesStorage.GetDeviceId();
 
-                CloudStorageAccount storageAccount = CloudStorageAccount.Parse("DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>");
+                // A StorageConnectionString setting (the host sets it) points the upload at another store.
+                var connectionString = Xamarin.Forms.Application.Current.Properties.TryGetValue("StorageConnectionString", out var setting) && setting != null
+                    ? setting.ToString() : "DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>";
+                CloudStorageAccount storageAccount = CloudStorageAccount.Parse(connectionString);
                 CloudFileClient fileClient = storageAccount.CreateCloudFileClient();
 
                 //Get Share reference Name using Storage account

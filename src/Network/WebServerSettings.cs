@@ -40,6 +40,9 @@ namespace Syrovex.Network
 
         internal static string GetServerUrl()
         {
+            // A ServerUrl setting (the host sets it) points the app at another server.
+            if (Xamarin.Forms.Application.Current.Properties.TryGetValue("ServerUrl", out var url) && url != null)
+                return url.ToString();
             var serverName = GetCurrentServerName();
             var serverUrl = string.Format("https://dwp2-webservices-{0}.service.example/", serverName);
             return serverUrl;

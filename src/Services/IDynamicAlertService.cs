@@ -13,7 +13,7 @@ namespace Syrovex.Services
         /// <summary>
         /// An empty cancelButton default means only the accept button is given a label.
         /// </summary>
-        Task<bool> ShowIconDialog(string title, string message, IconType iconType, bool isFaceRec,
+        Task<bool> ShowIconDialog(string title, string message, IconType iconType, bool isFaceRec = true,
             int displayTimeSec = 5, string acceptButton = "OK", string cancelButton = "");
     }
 }

@@ -11,7 +11,6 @@ using Syrovex.ViewModels;
 using Syrovex.Database;
 using System.Linq;
 using Syrovex.ViewModels.Base;
-using Syrovex.ContentViews;
 using Syrovex.Helper;
 using Syrovex.Views;
 using System.Net.Http;

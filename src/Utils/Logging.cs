@@ -32,7 +32,7 @@ namespace Syrovex.Utils
         /// Emits an error message to Logcat.
         /// </summary>
         /// <param name="ex">The exception.</param>
-        public static void LogException(Exception ex, [CallerFilePath] string callerFilePath = "Unknown", [CallerMemberName] string callerMethodName = "Unknown",
+        public static void LogException(this Exception ex, [CallerFilePath] string callerFilePath = "Unknown", [CallerMemberName] string callerMethodName = "Unknown",
             [CallerLineNumber] int callerLineNumber = 0)
         {
             // Throws if ex is null, because Message and StackTrace are read directly.

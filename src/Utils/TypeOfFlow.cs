@@ -16,6 +16,9 @@ namespace Syrovex.Utils
         VerifyCSCS,
         OnSite,
         FaceRecognitionSignInOut,
-        MifareClassicSignInOut
+        MifareClassicSignInOut,
+        WorkerManualSignIn,
+        WorkerManualSignInPPE,
+        WorkerManualSignInDataProtection
     }
 }

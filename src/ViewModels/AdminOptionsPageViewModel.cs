@@ -5,14 +5,12 @@ using Prism.Navigation;
 using Prism.Services;
 using Syrovex.Models;
 using Syrovex.Helper;
-using Syrovex.Db;
 using Syrovex.ViewModels;
 using Syrovex.Services;
 using Syrovex.Utils;
 using Syrovex.Network;
 using Syrovex.Core;
 using Syrovex.Messages;
-using Syrovex.Dialog.Interface;
 using Syrovex.Events;
 
 namespace Syrovex.ViewModels

@@ -179,7 +179,7 @@ namespace Syrovex.ViewModels
         /// The countdown is enabled separately for enrolment and for sign in/out. With face
         /// detection it hands over to detection, and without it it takes a photo.
         /// </summary>
-        protected void ShowCountdownTimer(bool _isFaceDetection, bool isEnrollment)
+        protected void ShowCountdownTimer(bool _isFaceDetection, bool isEnrollment = false)
         {
             try
             {
@@ -304,7 +304,7 @@ namespace Syrovex.ViewModels
         /// When starting, IsDataReady is left unchanged. Use StartLoadingPage to also force it
         /// false.
         /// </summary>
-        protected void StartLoading(bool isStartLoading)
+        protected void StartLoading(bool isStartLoading = true)
         {
             if (isStartLoading)
             {

@@ -284,13 +284,14 @@ namespace Syrovex.ViewModels
             _localLogsService = localLogsService;
 
             restService = new RestService();
+            SerialNumber = DeviceInfoHelper.GetInstance.IMEINumber;
 
             //register here the commands available for the appropriate buttons for the page
             RegisterCommand = new DelegateCommand<string>(RegistrationClicked);
             // These can-execute checks read the enable flags that the handlers toggle while work
             // is running.
             TabTappedCommand = new DelegateCommand<string>(ScreenChanged, _ => IsChangeScreenButtonEnable);
-            PreRegisterCommand = new DelegateCommand(PreRegistrationClicked, () => IsPreRegisterButtonEnable);
+            PreRegisterCommand = new DelegateCommand(PreRegistrationClicked, () => IsPreRegisterButtonEnable).ObservesProperty(() => IsPreRegisterButtonEnable);
             // Two buttons share the screen width with margins. For example, a width of 400 gives
             // 400 / 2 - 40 = 160.
             PhoneButtonWidth = DeviceInfoHelper.GetInstance.DisplayScreenWidth / 2 - 40;

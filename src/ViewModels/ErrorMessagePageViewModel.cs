@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using Syrovex.Database;
-using Syrovex.Error;
 using Syrovex.Events;
 using Syrovex.Helper;
 using Syrovex.Models;

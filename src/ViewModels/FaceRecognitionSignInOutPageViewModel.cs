@@ -287,7 +287,7 @@ namespace Syrovex.ViewModels
             }
 
             //start camera
-            ShowCountdownTimer(showCountdownTimer: true, resetCounter: false);
+            ShowCountdownTimer(_isFaceDetection: true, isEnrollment: false);
 
             MessagingCenter.Send(new CameraCaptureInitMessage(), "InitCamera");
 

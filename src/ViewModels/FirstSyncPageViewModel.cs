@@ -236,7 +236,7 @@ namespace Syrovex.ViewModels
             if (LocalPropertiesStorage.IsResetDB())
             {
                 ResetDatabaseHelper resetDataService = new ResetDatabaseHelper();
-                await resetDataService.PushNotificationResetData();
+                await resetDataService.PushNotificationResetData(false);
             }
             FirstSyncHelper firstSyncHelper = new FirstSyncHelper(_uniqueDeviceId, _localLogsService, this);
             firstSyncHelper.CheckForSync();

@@ -6,6 +6,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Prism.Services;
 using Syrovex.Views;
+using Syrovex.Views.VerifyCscs;
 using Plugin.Media;
 using System.Threading.Tasks;
 using Syrovex.Database;
@@ -939,7 +940,7 @@ namespace Syrovex.ViewModels
             string cardNumber = cscsInfo.cardModel.CardRegNo;
             // Inactive holders are matched too, so the inactive check below can name them instead
             // of treating the card as unknown.
-            OperativeDetailModel cardSigninUserDetails = await _database.GetRegisteredCardNumberHolders(cardNumber, onlyMatchActiveCardHolder: false, includeUtherQualifications: true);
+            OperativeDetailModel cardSigninUserDetails = await _database.GetRegisteredCardNumberHolders(cardNumber, isEnroll: false, includeInactive: true);
 
             if (cardSigninUserDetails != null && !cardSigninUserDetails.is_active)
             {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Reactive.Linq;
 using Syrovex.Database;
 using Syrovex.Models;
-using Syrovex.Services.ConfigSync;
 using Syrovex.Utils;
 using Prism.Commands;
 using Prism.Navigation;

@@ -1,6 +1,5 @@
 using Syrovex.Messages;
 using Syrovex.Services;
-using Syrovex.Services.ConfigSync;
 using Syrovex.Utils;
 using Prism.Commands;
 using Prism.Navigation;

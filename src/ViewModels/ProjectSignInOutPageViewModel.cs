@@ -11,7 +11,6 @@ using System.Collections.Specialized;
 using Syrovex.Helper;
 using Syrovex.Database.Tables;
 using static Xamarin.Essentials.Permissions;
-using Syrovex.Models.Dto;
 using Syrovex.Utils;
 using Xamarin.Essentials;
 

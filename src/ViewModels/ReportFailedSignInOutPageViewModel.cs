@@ -104,7 +104,7 @@ namespace Syrovex.ViewModels
 			// Header fields are reloaded from the repository on each arrival, not only once in the
 			// constructor.
 			SetUpPageWithSettings();
-            StartLoading(isLoading: false);
+            StartLoading(false);
         }
 		#endregion
 	}

@@ -180,7 +180,7 @@ namespace Syrovex.ViewModels
             SignInSignOutRepository = signInSignOutRepository;
 
             CompleteCommand = new DelegateCommand(
-                () => CompleteSignInOutClicked(), () => IsFinish);
+                () => CompleteSignInOutClicked(), () => IsFinish).ObservesProperty(() => IsFinish);
 
             CapturePhotoCommand = new DelegateCommand(
                 () => RetakePhotoClicked());

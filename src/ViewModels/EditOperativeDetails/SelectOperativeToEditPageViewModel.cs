@@ -78,7 +78,7 @@ namespace Syrovex.ViewModels.EditOperativeDetails
             // Each SearchText change waits for 700 ms without further changes before querying.
             // Switch drops an earlier query once a newer one starts, so a slow old result never
             // replaces a newer list.
-            Observable.FromEventPattern(this, nameof(PropertyChanged))
+            Observable.FromEventPattern<System.ComponentModel.PropertyChangedEventArgs>(this, nameof(PropertyChanged))
                 .Where(x => x.EventArgs.PropertyName == nameof(SearchText))
                 .Throttle(TimeSpan.FromMilliseconds(700))//resolving inputkeys delay issue
                 .Select(_ => Observable.FromAsync(async arg =>

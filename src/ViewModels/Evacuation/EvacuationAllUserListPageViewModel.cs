@@ -556,7 +556,7 @@ namespace Syrovex.ViewModels.Evacuation
                                     {
                                         switch (message.fingerPrintStatus)
                                         {
-                                            case FingerPrintStatus.IDENTIFICATION_CAPTURE_SUCCESS:
+                                            case FingerPrintStatus.IdentifyUserId:
                                                 IdentifyUserId(message.result, message.sensorId);
                                                 break;
                                         }

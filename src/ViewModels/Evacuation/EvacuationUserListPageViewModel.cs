@@ -456,7 +456,7 @@ namespace Syrovex.ViewModels.Evacuation
                 {
                     switch (message.fingerPrintStatus)
                     {
-                        case FingerPrintStatus.SUCCESS:
+                        case FingerPrintStatus.IdentifyUserId:
                             // A message with a sensorId is always identified. Without one, it is
                             // identified only while users remain unaccounted, the toggle is on and
                             // the app is in the foreground. Otherwise the sensor is stopped.

@@ -5,10 +5,8 @@ using Syrovex.Messages;
 using Syrovex.Models;
 using Syrovex.Utils;
 using Syrovex.Services;
-using Syrovex.Services.Azure;
 using Syrovex.Services.Fingerprint;
 using Syrovex.Services.Nfc;
-using Syrovex.Services.Online.Model;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Navigation;
@@ -62,6 +60,9 @@ namespace Syrovex.ViewModels.UserEnrollment
         private const string SCAN_MIFARE_FAILED_SUB_TITLE = "Scan failed. Please try again.";
 
         private UserEnrolmentRepository _userRepository;
+
+        // Enrolment started from an unregistered card: the operative is new, so no search tabs.
+        public bool IsNewUserEnrolment => _userRepository.cardModel != null || _userRepository.MifareCardModel != null;
 
         private string _imageName = "";
         public string ImageName
@@ -414,7 +415,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                 // A null state, a success, or a pending induction while pending users are allowed
                 // all let enrolment continue. Any other state goes to FailedOnlineInductionCheck,
                 // which decides whether to stop here.
-                if(state == null || (state == (int)OnlineInductionState.InductionRequired && AppSettingsRepository.GetInstance().IsAllowPendingOliUser) || state == (int)OnlineInductionState.Success)
+                if(state == null || (state == (int)Core.OnlineInductionState.Pending && AppSettingsRepository.GetInstance().IsAllowPendingOliUser) || state == (int)Core.OnlineInductionState.Accepted)
                 {
                     
                 }
@@ -557,7 +558,7 @@ namespace Syrovex.ViewModels.UserEnrollment
         {
             // A null holder means no operative is registered with this CSCS card number, so the
             // card can be attached to the new enrolment.
-            OperativeDetailModel cardUser = await _database.GetRegisteredCardNumberHolders(_holderCardNum);
+            OperativeDetailModel cardUser = await _database.GetRegisteredCardNumberHolders(_holderCardNum, true);
 
             //If holder model is null then the card is not in use
             if (cardUser == null)

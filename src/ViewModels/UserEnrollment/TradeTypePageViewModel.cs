@@ -167,7 +167,7 @@ namespace Syrovex.ViewModels.UserEnrollment
             OperativeAndTradeTypeList = await _database.GetOperativeTradeTypeList(SearchText);
             if (OperativeAndTradeTypeList != null && OperativeAndTradeTypeList.Count > 0)
             {
-                StartLoading();
+                StartLoading(false);
             } else
             {
                 ErrorMessage("No data found");

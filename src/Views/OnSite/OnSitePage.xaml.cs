@@ -8,7 +8,6 @@ using Syrovex.Views.OnSite;
 
 namespace Syrovex.Views.OnSite
 {
-    [XamlFilePath("Views\\OnSite\\OnSitePage.xaml")]
     public partial class OnSitePage : BaseContentRotationPage
     {
         public OnSitePage()

@@ -3,8 +3,6 @@ using System.Reactive.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syrovex.CustomViews;
-using System.ComponentModel.DataAnnotations;
-using XamarinMediaP;
 using Plugin.Media.Abstractions;
 using Syrovex.ViewModels;
 using Syrovex.Models;

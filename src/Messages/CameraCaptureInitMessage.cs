@@ -1,0 +1,9 @@
+namespace Syrovex.Messages
+{
+    /// <summary>
+    /// Sent as "InitCamera" to start the camera.
+    /// </summary>
+    public class CameraCaptureInitMessage
+    {
+    }
+}

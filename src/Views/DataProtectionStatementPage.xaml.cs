@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views
+{
+    public partial class DataProtectionStatementPage : ContentPage
+    {
+        public DataProtectionStatementPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views.EditOperativeDetails
+{
+    public partial class OptionsToEditPage : ContentPage
+    {
+        public OptionsToEditPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

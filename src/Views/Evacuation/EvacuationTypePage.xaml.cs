@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views.Evacuation
+{
+    public partial class EvacuationTypePage : ContentPage
+    {
+        public EvacuationTypePage()
+        {
+            InitializeComponent();
+        }
+    }
+}

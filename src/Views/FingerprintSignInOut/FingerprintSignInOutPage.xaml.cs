@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views.FingerprintSignInOut
+{
+    public partial class FingerprintSignInOutPage : ContentPage
+    {
+        public FingerprintSignInOutPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

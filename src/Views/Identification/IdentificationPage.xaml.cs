@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views.Identification
+{
+    public partial class IdentificationPage : ContentPage
+    {
+        public IdentificationPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

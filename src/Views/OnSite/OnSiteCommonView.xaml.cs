@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views.OnSite
+{
+    public partial class OnSiteCommonView : ContentView
+    {
+        public OnSiteCommonView()
+        {
+            InitializeComponent();
+        }
+    }
+}

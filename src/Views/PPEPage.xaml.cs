@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views
+{
+    public partial class PPEPage : ContentPage
+    {
+        public PPEPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views
+{
+    public partial class PinNumberInputPage : ContentPage
+    {
+        public PinNumberInputPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

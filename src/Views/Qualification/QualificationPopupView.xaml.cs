@@ -1,0 +1,12 @@
+using Rg.Plugins.Popup.Pages;
+
+namespace Syrovex.Views.Qualification
+{
+    public partial class QualificationPopupView : PopupPage
+    {
+        public QualificationPopupView()
+        {
+            InitializeComponent();
+        }
+    }
+}

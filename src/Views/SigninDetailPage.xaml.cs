@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views
+{
+    public partial class SigninDetailPage : ContentPage
+    {
+        public SigninDetailPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

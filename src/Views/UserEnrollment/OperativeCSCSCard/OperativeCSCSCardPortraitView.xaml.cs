@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views.UserEnrollment.OperativeCSCSCard
+{
+    public partial class OperativeCSCSCardPortraitView : ContentView
+    {
+        public OperativeCSCSCardPortraitView()
+        {
+            InitializeComponent();
+        }
+    }
+}

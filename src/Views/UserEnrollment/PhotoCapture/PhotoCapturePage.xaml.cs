@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views.UserEnrollment.PhotoCapture
+{
+    public partial class PhotoCapturePage : ContentPage
+    {
+        public PhotoCapturePage()
+        {
+            InitializeComponent();
+        }
+    }
+}

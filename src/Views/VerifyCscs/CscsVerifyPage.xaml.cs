@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Syrovex.Views.VerifyCscs
+{
+    public partial class CscsVerifyPage : ContentPage
+    {
+        public CscsVerifyPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
