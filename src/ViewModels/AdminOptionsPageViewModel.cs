@@ -376,6 +376,7 @@ namespace Syrovex.ViewModels
 
             // The flow must be set before navigating so the next page sees Enrol.
             AppSettingsRepository.GetInstance().CurrentFlowProcess = TypeOfFlow.Enrol;
+            UserEnrolmentRepository.GetInstance().Reset();
             _navigationService.NavigateAsync("SearchOperativePage");
         }
 

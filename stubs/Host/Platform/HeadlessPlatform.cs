@@ -146,6 +146,8 @@ namespace Syrovex.Host
                 Screens.Enqueue(page.GetType().Name);
                 Print($"screen {page.GetType().Name} ({page.BindingContext?.GetType().Name})");
                 chain.ForEach(p => p.SendAppearing());
+                // The GPS reports its fix once the page that waits for it listens, as the Android head's did.
+                if (page is Syrovex.Views.FirstSyncPage) Services.HostPlatformInitializer.Gps.SendLocationUpdate();
             }
             chain.ForEach(p => p.IsPlatformEnabled = true);
         }
