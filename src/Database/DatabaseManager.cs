@@ -2451,7 +2451,7 @@ namespace Syrovex.Database
             try
             {
                 string query = "SELECT * FROM tblUserLocations WHERE location_id = ? AND user_id = ? AND is_inducted = 1";
-                var cur = await databaseAsync.QueryAsync<object>(query, locationId, userId);
+                var cur = await databaseAsync.QueryAsync<UserLocationModel>(query, locationId, userId);
                 if (cur.Count > 0)
                 {
                     return true;
@@ -2775,7 +2775,7 @@ namespace Syrovex.Database
 
             try
             {
-                List<object> result = await databaseAsync.QueryAsync<object>(query);
+                List<TimeLogsModel> result = await databaseAsync.QueryAsync<TimeLogsModel>(query);
 
                 if (result != null && result.Count > 0)
                 {
@@ -2799,7 +2799,7 @@ namespace Syrovex.Database
             try
             {
                 string query = "SELECT * FROM tblUserLocations WHERE location_id = ? AND user_id = ? AND is_jobsafety = 1";
-                var cur = await databaseAsync.QueryAsync<object>(query, locationId, userId);
+                var cur = await databaseAsync.QueryAsync<UserLocationModel>(query, locationId, userId);
                 if (cur.Count > 0)
                 {
                     return true;

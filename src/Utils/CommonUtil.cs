@@ -76,9 +76,10 @@ namespace Syrovex.Utils
                 return;
             }
 
-            string page = "SignInOutCameraPage?Page=Sign in";
+            var direction = SignInSignOutRepository.GetInstance().IsSignInItem ? "?Page=Sign in" : "?Page=Sign out";
+            string page = "SignInOutCameraPage" + direction;
             if (settings.LocationDetails.use_BREEAM.Equals(1))
-                page = "CarbonCapturePage?Page=Sign in";
+                page = "CarbonCapturePage" + direction;
             else if (settings.CaptureWBSType.Equals(1))
                 page = "WorkBreakStructurePage?Page=Sign in";
             else if (settings.CaptureWBS.Equals(1) && (await DatabaseManager.GetInstance().GetAllLocationZones()).Any())

@@ -28,9 +28,10 @@ namespace Syrovex.Utils
 
             // The checks run in priority order, and the first match wins: BREEAM carbon capture,
             // then WBS type, then zones, then facial recognition, then camera.
+            var direction = SignInSignOutRepository.GetInstance().IsSignInItem ? "?Page=Sign in" : "?Page=Sign out";
             if (appSettingsService.LocationDetails.use_BREEAM.Equals(USE_BREEM))
             {
-                return await baseViewModel.NavigateToPage("CarbonCapturePage?Page=Sign in");
+                return await baseViewModel.NavigateToPage("CarbonCapturePage" + direction);
             }
 
             if (appSettingsService.CaptureWBSType.Equals(1))
@@ -51,7 +52,7 @@ namespace Syrovex.Utils
                 return await baseViewModel.NavigateToPage("FaceRecognitionSignInOutPage");
             }
 
-            return await baseViewModel.NavigateToPage("SignInOutCameraPage?Page=Sign in");
+            return await baseViewModel.NavigateToPage("SignInOutCameraPage" + direction);
         }
 
         /// <summary>
@@ -68,7 +69,7 @@ namespace Syrovex.Utils
                 return await baseViewModel.GoToCameraSignInPage(appSettingsService, databaseManager);
             }
 
-            var isMultiProjectSignInEnabled = appSettingsService.MultiProjectSignIn.Equals(MultiProjectSignIn.Enabled);
+            var isMultiProjectSignInEnabled = appSettingsService.MultiProjectSignIn.Equals((int)MultiProjectSignIn.Enabled);
             // The database is queried only when multi-project sign-in is enabled.
             var hasManyLocations = isMultiProjectSignInEnabled ? await databaseManager.HasManyLocations() : false;
             // The project page is skipped once LocationOverride has been set, so a user who has

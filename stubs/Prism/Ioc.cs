@@ -182,13 +182,22 @@ namespace Prism.Behaviors
             base.OnAttachedTo(bindable);
             _current = bindable.CurrentPage;
             bindable.CurrentPageChanged += OnCurrentPageChanged;
+            bindable.Appearing += OnAppearing;
+            bindable.Disappearing += OnDisappearing;
         }
 
         protected override void OnDetachingFrom(TabbedPage bindable)
         {
             bindable.CurrentPageChanged -= OnCurrentPageChanged;
+            bindable.Appearing -= OnAppearing;
+            bindable.Disappearing -= OnDisappearing;
             base.OnDetachingFrom(bindable);
         }
+
+        // The selected tab is active only while its tabbed page is on screen.
+        private void OnAppearing(object sender, EventArgs e) => PageUtilities.SetActive(AssociatedObject.CurrentPage, true);
+
+        private void OnDisappearing(object sender, EventArgs e) => PageUtilities.SetActive(AssociatedObject.CurrentPage, false);
 
         private void OnCurrentPageChanged(object sender, EventArgs e)
         {

@@ -80,11 +80,15 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
+        /// <summary>True takes the device off every network, as pulling its cable would.</summary>
+        public static bool Unplugged { get; set; }
+
         /// <summary>Internet when a network interface other than loopback is up; Local with only loopback.</summary>
         public static NetworkAccess NetworkAccess
         {
             get
             {
+                if (Unplugged) return NetworkAccess.None;
                 var nics = NetworkInterface.GetAllNetworkInterfaces();
                 if (nics.Any(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback))
                     return NetworkAccess.Internet;

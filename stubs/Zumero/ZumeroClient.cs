@@ -136,7 +136,7 @@ namespace Zumero
             db.BusyTimeout = TimeSpan.FromSeconds(30);
             db.Execute("CREATE TABLE IF NOT EXISTS zumero_state (dbfile TEXT, epoch TEXT, version INTEGER, applying INTEGER)");
             db.Execute("INSERT INTO zumero_state SELECT NULL, NULL, 0, 0 WHERE NOT EXISTS (SELECT 1 FROM zumero_state)");
-            db.Execute("CREATE TABLE IF NOT EXISTS zumero_changes (table_name TEXT, pk TEXT, PRIMARY KEY (table_name, pk))");
+            db.Execute("CREATE TABLE IF NOT EXISTS zumero_changes (table_name TEXT, pk TEXT, cols TEXT, PRIMARY KEY (table_name, pk))");
             db.Execute("CREATE TABLE IF NOT EXISTS zumero_quarantine (table_name TEXT, pk TEXT, row_data TEXT, quarantined_date TEXT)");
             return db;
         }
@@ -166,17 +166,20 @@ namespace Zumero
                 var keys = Info(db, table).Where(c => c.Key > 0).OrderBy(c => c.Key).Select(c => c.Name).ToList();
                 if (keys.Count == 0) continue;
                 var names = new List<string>();
-                var rows = Rows(db, $"SELECT z.pk, t.* FROM zumero_changes z LEFT JOIN {Q(table)} t ON "
+                var rows = Rows(db, $"SELECT z.pk, z.cols, t.* FROM zumero_changes z LEFT JOIN {Q(table)} t ON "
                     + string.Join(" AND ", keys.Select((k, i) => $"t.{Q(k)} = json_extract(z.pk, '$[{i}]')"))
                     + " WHERE z.table_name = ? AND z.rowid <= ?", names, table, lastChange);
-                int firstKey = names.IndexOf(keys[0], 1);
+                int firstKey = names.IndexOf(keys[0], 2);
                 foreach (var r in rows)
                 {
                     JObject row = null;
                     if (r[firstKey] != null)
                     {
                         row = new JObject();
-                        for (int i = 1; i < names.Count; i++) if (names[i] != "z_rv") row[names[i]] = new JValue(r[i]);
+                        string cols = (string)r[1] ?? "*";
+                        for (int i = 2; i < names.Count; i++)
+                            if (names[i] != "z_rv" && (cols == "*" || keys.Contains(names[i]) || cols.Contains("," + names[i] + ",")))
+                                row[names[i]] = new JValue(r[i]);
                     }
                     changes.Add(new JObject { ["table"] = table, ["pk"] = JArray.Parse((string)r[0]), ["row"] = row });
                 }
@@ -193,11 +196,18 @@ namespace Zumero
             {
                 db.Execute((string)table["create"]);
                 string Key(string row) => "json_array(" + string.Join(", ", keys.Select(k => row + "." + Q(k))) + ")";
-                string note = $"INSERT OR REPLACE INTO zumero_changes VALUES ('{name.Replace("'", "''")}', ";
+                string quoted = name.Replace("'", "''");
+                string note = $"INSERT OR REPLACE INTO zumero_changes VALUES ('{quoted}', ";
                 string when = " WHEN (SELECT applying FROM zumero_state) = 0 BEGIN ";
-                db.Execute($"CREATE TRIGGER {Q("zumero_i_" + name)} AFTER INSERT ON {Q(name)}{when}{note}{Key("NEW")}); END");
-                db.Execute($"CREATE TRIGGER {Q("zumero_u_" + name)} AFTER UPDATE ON {Q(name)}{when}{note}{Key("OLD")}); {note}{Key("NEW")}); END");
-                db.Execute($"CREATE TRIGGER {Q("zumero_d_" + name)} AFTER DELETE ON {Q(name)}{when}{note}{Key("OLD")}); END");
+                // An update notes only the columns it changed ('*' is the whole row), so the server keeps what
+                // others changed in the same row's other columns.
+                string changed = string.Join(" || ", Info(db, name).Select(c => $"CASE WHEN NEW.{Q(c.Name)} IS NOT OLD.{Q(c.Name)} THEN '{c.Name.Replace("'", "''")},' ELSE '' END"));
+                string before = $"(SELECT z.cols FROM zumero_changes z WHERE z.table_name = '{quoted}' AND z.pk = {Key("NEW")})";
+                db.Execute($"CREATE TRIGGER {Q("zumero_i_" + name)} AFTER INSERT ON {Q(name)}{when}{note}{Key("NEW")}, '*'); END");
+                db.Execute($"CREATE TRIGGER {Q("zumero_u_" + name)} AFTER UPDATE ON {Q(name)}{when}"
+                    + $"INSERT OR REPLACE INTO zumero_changes SELECT '{quoted}', {Key("OLD")}, '*' WHERE {Key("OLD")} IS NOT {Key("NEW")}; "
+                    + $"{note}{Key("NEW")}, CASE WHEN {Key("OLD")} IS NOT {Key("NEW")} OR {before} = '*' THEN '*' ELSE ifnull({before}, ',') || {changed} END); END");
+                db.Execute($"CREATE TRIGGER {Q("zumero_d_" + name)} AFTER DELETE ON {Q(name)}{when}{note}{Key("OLD")}, '*'); END");
             }
             var blobs = new HashSet<string>(Info(db, name).Where(c => c.Type.ToUpperInvariant().Contains("BLOB")).Select(c => c.Name));
             string where = string.Join(" AND ", keys.Select(k => Q(k) + " = ?"));

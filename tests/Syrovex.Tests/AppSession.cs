@@ -29,6 +29,10 @@ namespace Syrovex.Tests
             ServerUrl = serverUrl ?? Server.Urls.First().TrimEnd('/') + "/";
             while (HeadlessPlatform.Alerts.TryDequeue(out _)) { }
             while (HeadlessPlatform.AlertAnswers.TryDequeue(out _)) { }
+            while (HeadlessPlatform.Screens.TryDequeue(out _)) { }
+            // The app's database layer is static: this session's app opens its own database, as a new process would.
+            if (HeadlessPlatform.Dispatcher != null) Syrovex.Database.DatabaseManager.GetInstance().ClearInstanceForIOS();
+            App.DatabasePath = null;
             HeadlessPlatform.Start(Path.Combine(Folder, "device"), ServerUrl);
         }
 
@@ -69,7 +73,12 @@ namespace Syrovex.Tests
 
         public void Dispose()
         {
-            HeadlessPlatform.Run(() => Xamarin.Forms.Application.Current?.SendSleep());
+            // As the process ending would: the page shown lets go of its messages (cards, fingers).
+            HeadlessPlatform.Run(() =>
+            {
+                if (HeadlessPlatform.CurrentPage != null) Prism.Common.PageUtilities.OnNavigatedFrom(HeadlessPlatform.CurrentPage, new Prism.Navigation.NavigationParameters());
+                Xamarin.Forms.Application.Current?.SendSleep();
+            });
             HeadlessPlatform.WaitIdle(TimeSpan.FromSeconds(5));
             Server.StopAsync().GetAwaiter().GetResult();
             Thread.Sleep(100);

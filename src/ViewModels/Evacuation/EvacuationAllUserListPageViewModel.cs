@@ -649,7 +649,8 @@ namespace Syrovex.ViewModels.Evacuation
                 RegisterFingerprintMessagingCenter();
                 RegisterLifeCycleMessagingCenter();
                 // The sensor is started after both subscriptions, so no early scan result or
-                // lifecycle event is missed.
+                // lifecycle event is missed. Marked stopped first, as nothing has started it yet.
+                isDeInitCalled = true;
                 InitialiseSensor(false);
             }
 

@@ -13,7 +13,8 @@ namespace Syrovex.Host
 {
     public static class HeadlessPlatform
     {
-        static Page shownRoot, shown;
+        static Page shown;
+        static List<Page> shownChain = new List<Page>();
 
         public static HostDispatcher Dispatcher { get; private set; }
 
@@ -135,13 +136,12 @@ namespace Syrovex.Host
             if (main == null) return;
             var chain = new List<Page> { main.Navigation.ModalStack.LastOrDefault() ?? main };
             for (var p = chain[0]; (p = (p as IPageContainer<Page>)?.CurrentPage ?? (p as FlyoutPage)?.Detail) != null;) chain.Add(p);
-            var root = chain[0];
             var page = chain[chain.Count - 1];
             if (page != shown)
             {
-                if (shownRoot != root) shownRoot?.SendDisappearing();
-                shown?.SendDisappearing();
-                shownRoot = root;
+                // Pages that leave the screen disappear, the tabbed page under a pushed page among them.
+                shownChain.Where(p => !chain.Contains(p)).Reverse().ToList().ForEach(p => p.SendDisappearing());
+                shownChain = chain;
                 shown = page;
                 Screens.Enqueue(page.GetType().Name);
                 Print($"screen {page.GetType().Name} ({page.BindingContext?.GetType().Name})");

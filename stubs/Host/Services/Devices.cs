@@ -44,7 +44,8 @@ namespace Syrovex.Host.Services
     /// <summary>
     /// The camera. Photo is what is in front of it: the picture it takes, also for Plugin.Media. Taken, it goes where
     /// the page in use reads it (face template, failed-report photo or sign-in/out photo) and PhotoClicked is sent.
-    /// With face detection set on the device, a face in front of the open camera is taken without being asked.
+    /// With face detection set on the device, a face in front of the open camera is taken without being asked where the
+    /// page watches for one: the face pages, a failed report, and the sign-in/out photo page with preview 1 or 3.
     /// </summary>
     public class Camera : ICustomCamera
     {
@@ -91,7 +92,10 @@ namespace Syrovex.Host.Services
 
         private void DetectFace()
         {
-            if (_open && _photo != null && AppSettingsRepository.GetInstance().NumberOfFaceDetection > 0)
+            var settings = AppSettingsRepository.GetInstance();
+            bool watches = LocalPropertiesStorage.isFaceRecPage || UserEnrolmentRepository.GetInstance().IsCameraPageForEnrol
+                || ReportFailedSignInOutRepository.GetInstance.IsReportingFailed || settings.Preview == 1 || settings.Preview == 3;
+            if (_open && _photo != null && settings.NumberOfFaceDetection > 0 && watches)
                 Device.BeginInvokeOnMainThread(Capture);
         }
 

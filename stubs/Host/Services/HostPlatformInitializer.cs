@@ -35,6 +35,8 @@ namespace Syrovex.Host.Services
             var deviceInfo = new DeviceInfoService();
             Fingerprint = new FingerprintSensor();
             Nfc = new NfcReader();
+            // The camera of an earlier start in this process stops listening, as it would with that process gone.
+            if (Camera != null) MessagingCenter.Unsubscribe<Syrovex.Messages.CameraCaptureInitMessage>(Camera, "InitCamera");
             Camera = new Camera();
             Gps = new GeoLocationService();
 
@@ -56,6 +58,9 @@ namespace Syrovex.Host.Services
             App.CellPhoneSignalStrength = deviceInfo.CellPhoneSignal;
             App.WifiSignalStrength = deviceInfo.WifiSignal;
             App.BatteryChargedLevel = 100;
+
+            // The reader reads Mifare Classic cards, which the Android head told the app at start.
+            Syrovex.Utils.AppSettingsRepository.GetInstance().IsMifareNfcScanAvaliable = true;
 
             // The sensor is attached when the app starts.
             Fingerprint.Init();

@@ -72,7 +72,8 @@ namespace Syrovex.Host.Services
 
         // Never called by the app: the image is kept as it is.
         public byte[] ResizeImage(byte[] imageData) => imageData;
-        public byte[] ResizeImg(byte[] image, float maxWidth, float maxHeight, int quality) => CommonUtil.ResizeImage(image, (int)maxWidth, (int)maxHeight, quality);
+        // The host's camera stand-in already hands over small photos, so they keep their bytes here.
+        public byte[] ResizeImg(byte[] image, float maxWidth, float maxHeight, int quality) => image;
     }
 
     /// <summary>The database file in the app data folder; a new name after each reset, as the reset count tells.</summary>
@@ -115,11 +116,8 @@ namespace Syrovex.Host.Services
 
         public FileInfoModel GetZipLogsFile() => Zip("Logs", Directory.GetFiles(_logs.GetLogFilesFolderPath()));
 
-        public void DeleteZipFile(FileInfoModel fileInfoModel)
-        {
-            fileInfoModel.stream?.Dispose();
-            File.Delete(fileInfoModel.Path);
-        }
+        // The in-memory stream stays with the upload, which AzureUploadFiles does not wait for.
+        public void DeleteZipFile(FileInfoModel fileInfoModel) => File.Delete(fileInfoModel.Path);
 
         public List<FileInfoModel> GetZipFolderFilesInfo() => Directory.Exists(_folder)
             ? new DirectoryInfo(_folder).GetFiles().Select(f => new FileInfoModel { Name = f.Name, Path = f.FullName, Size = f.Length }).ToList()
