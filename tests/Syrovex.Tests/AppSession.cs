@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Data.Sqlite;
@@ -30,10 +31,28 @@ namespace Syrovex.Tests
             while (HeadlessPlatform.Alerts.TryDequeue(out _)) { }
             while (HeadlessPlatform.AlertAnswers.TryDequeue(out _)) { }
             while (HeadlessPlatform.Screens.TryDequeue(out _)) { }
-            // The app's database layer is static: this session's app opens its own database, as a new process would.
-            if (HeadlessPlatform.Dispatcher != null) Syrovex.Database.DatabaseManager.GetInstance().ClearInstanceForIOS();
+            if (HeadlessPlatform.Dispatcher != null) ResetAppStatics();
             App.DatabasePath = null;
             HeadlessPlatform.Start(Path.Combine(Folder, "device"), ServerUrl);
+        }
+
+        /// <summary>
+        /// As a new process would, this session's app starts without the last one's static state: its singletons
+        /// (database manager and connections, repositories of settings, sign-in and enrolment), flags and counters are
+        /// dropped and its timers stopped. The last database is left open, not closed under work still running on it.
+        /// </summary>
+        static void ResetAppStatics()
+        {
+            foreach (var type in typeof(App).Assembly.GetTypes())
+                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var t = f.FieldType;
+                    if (f.IsInitOnly || f.IsLiteral || type.ContainsGenericParameters) continue;
+                    if (t == typeof(CancellationTokenSource)) ((CancellationTokenSource)f.GetValue(null))?.Cancel();
+                    if (t == typeof(IDisposable)) ((IDisposable)f.GetValue(null))?.Dispose();
+                    if (t == type || t.IsPrimitive || t.IsEnum || t == typeof(IDisposable) || t.Namespace == "SQLite")
+                        f.SetValue(null, t.IsValueType ? Activator.CreateInstance(t) : null);
+                }
         }
 
         /// <summary>Waits until the named page is shown; fails the test with what was shown instead.</summary>
