@@ -1,0 +1,398 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Windows.Input;
+using Syrovex.Database;
+using Syrovex.Host;
+using Syrovex.Host.Services;
+using Syrovex.Messages;
+using Syrovex.Models;
+using Syrovex.ViewModels;
+using Syrovex.Views.Home;
+using Syrovex.Views.Sync;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Syrovex.Tests
+{
+    /// <summary>Signing in and out from the Home tab (J4-J12), with the seed's settings unless a test changes them.</summary>
+    public class SignInOutTests
+    {
+        // The seed's 16x16 PNG: Alice's face template and what the camera sees.
+        static readonly byte[] Face = Convert.FromHexString("89504e470d0a1a0a0000000d4948445200000010000000100802000000909168360000004b4944415478da633871e7034988018dff6cdf0234844f03a66a4c3d0c0455a3e961204635b21e0634d51a722278b8583410b464b86840d6334d43030d61095672228e9ca4414ee2230601008c3f57572fa449580000000049454e44ae426082");
+        static readonly byte[] OtherFace = Convert.FromHexString("89504e470d0a1a0a0000000d49484452000000010000000108000000003a7e9b550000000a4944415478da63f80f00000101000518d84e0000000049454e44ae426082");
+
+        // With face recognition on and the device assigned to Alice (type 43 token '1', the device id).
+        static readonly string[] FaceDevice =
+        {
+            "UPDATE tblDevices SET config_settings = config_settings || 'biometricfacialrecognition=1;singleusermode=1;' WHERE device_id = 1",
+            "INSERT INTO tblUserTokens (user_id, is_active, revision_no, token_type_id, token_number, valid_from, enrolled_device_id, retry_count) VALUES (1, 1, 1, 43, '1', '2024-01-01 00:00:00.0000000', 1, 0)",
+        };
+
+        // J4: Dan (no PIN) signs in by name through the seed's steps, then signs out the same way.
+        [Fact]
+        public void ManualSignInThenSignOut()
+        {
+            using var session = Start();
+            Steps(PickByName("SignInCommand", "Dan", "Dan Evans"));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 4 AND login_date IS NOT NULL AND logoff_date IS NULL"));
+
+            // Home counts him on site once it shows again, which lets Sign Out list him. Signing out, carbon capture
+            // goes on by the sign-out rule (WBS only with capturewbstype 2).
+            OnSite(1);
+            Assert.Equal(new[] { "IdentificationPage", "HealthAndSafetyPage", "PPEPage", "CarbonCapturePage", "SignInOutCameraPage", "HomePage" },
+                Steps(PickByName("SignOutCommand", null, "Dan Evans")));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 4"));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 4 AND logoff_date IS NOT NULL AND logoff_device_id = 1"));
+        }
+
+        // J4: Alice has a PIN, so picking her name asks for it; a wrong PIN is refused, hers goes on.
+        [Fact]
+        public void NameWithPinAsksForIt()
+        {
+            using var session = Start();
+            int from = PickByName("SignInCommand", "Alice", "Alice Walker");
+            session.WaitForScreen("PinNumberInputPage");
+            Pin("9999");
+            Assert.Contains(HeadlessPlatform.Alerts, a => a.StartsWith("Alert | Please enter correct passcode."));
+            Assert.Equal("PinNumberInputPage", HeadlessPlatform.Screen);
+            Pin("1111");
+            Assert.Equal(new[] { "PinNumberInputPage", "IdentificationPage" }, Steps(from).Take(2));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
+        }
+
+        // J5: Ben's PIN on the Home PIN tile signs him in.
+        [Fact]
+        public void PinSignIn()
+        {
+            using var session = Start();
+            Assert.Equal(new[] { "PinNumberInputPage", "IdentificationPage" }, PinFromHome(session, "2222").Take(2));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 2 AND logoff_date IS NULL"));
+        }
+
+        // J4/J5: with no step between identification and the camera, signing out closes the visit instead of opening another.
+        [Fact]
+        public void SignOutStraightToCamera()
+        {
+            using var session = Start();
+            Sync(session, "UPDATE tblDevices SET config_settings = config_settings || 'capturewbstype=0;capturewbs=0;' WHERE device_id = 1", "UPDATE tblLocations SET use_BREEAM = 0");
+            PinFromHome(session, "2222");
+            OnSite(1);
+            Assert.Equal("SignInOutCameraPage", PinFromHome(session, "2222").SkipLast(1).Last());
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 2 AND time_id > 1"));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 2 AND logoff_date IS NOT NULL AND time_id > 1"));
+        }
+
+        // J6: Alice's thumb on the sensor signs her in.
+        [Fact]
+        public void FingerprintSignIn()
+        {
+            using var session = Start();
+            int from = Mark();
+            Finger(session, "SRXFP1:alice:right-thumb:7f3a9c21e4b8");
+            Assert.Equal(new[] { "FingerprintSignInOutPage", "IdentificationPage" }, Steps(from).Take(2));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
+        }
+
+        // J6: a finger the sensor does not know goes to UnidentifiedFingerprintPage.
+        [Fact]
+        public void UnknownFingerIsUnidentified()
+        {
+            using var session = Start();
+            Finger(session, "SRXFP1:nobody:x:000000");
+            session.WaitForScreen("UnidentifiedFingerprintPage");
+            Assert.Equal(0, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE time_id > 1"));
+        }
+
+        // J7: with face recognition on, Alice's face signs her in; her expired qualification is shown on the way.
+        [Fact]
+        public void FaceSignInShowsExpiredQualification()
+        {
+            using var session = Start();
+            Sync(session, FaceDevice.Append(
+                "INSERT INTO tblUserQualifications VALUES (4, 1, 2, 'FAW-10001', NULL, '2024-02-29', 0, NULL)").ToArray());
+            int from = Mark();
+            Exec("FacialRecognitionTappedCommand");
+            Assert.Equal(new[] { "FaceRecognitionSignInOutPage", "QualificationPopupView" }, Steps(from).Take(2));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
+            Assert.Equal(Face, Device<byte[]>("SELECT login_image FROM tblTimeLogsImages WHERE time_id = (SELECT max(time_id) FROM tblTimeLogs)"));
+        }
+
+        // J7: a face that does not match Alice's template is refused: no time log, a failed event instead.
+        [Fact]
+        public void FaceNotMatchingRefused()
+        {
+            using var session = Start();
+            Sync(session, FaceDevice);
+            HostPlatformInitializer.Camera.Photo = OtherFace;
+            int from = Mark();
+            Exec("FacialRecognitionTappedCommand");
+            Steps(from);
+            Assert.Contains(HeadlessPlatform.Alerts, a => a.Contains("Face Recognition has failed"));
+            Assert.Equal(0, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND time_id > 1"));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogFailEvents WHERE user_id = 1 AND failed_token_type_id = 54"));
+        }
+
+        // J8: Alice's Mifare card, then her face, signs her in.
+        [Fact]
+        public void MifareSignIn()
+        {
+            using var session = Start();
+            Sync(session, FaceDevice.Append(
+                "INSERT INTO tblUserTokens (user_id, is_active, revision_no, token_type_id, token_number, enrolled_device_id, retry_count) VALUES (1, 1, 1, 53, '00999111', 1, 0)").ToArray());
+            int from = Mark();
+            Assert.True(HostPlatformInitializer.Nfc.PresentMifareCard("00999111"));
+            Assert.Equal("FaceRecognitionSignInOutPage", Steps(from)[0]);
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
+        }
+
+        // J9: Ben's CSCS card (single use) signs him in.
+        [Fact]
+        public void CscsCardSignIn()
+        {
+            using var session = Start();
+            int from = Mark();
+            Assert.True(HostPlatformInitializer.Nfc.PresentCscsCard(Card("12345678", "Ben Carter")));
+            Assert.Equal("IdentificationPage", Steps(from)[0]);
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 2 AND logoff_date IS NULL"));
+        }
+
+        // J9: Alice's dual-use card asks for her finger, which signs her in.
+        [Fact]
+        public void CscsDualCardThenFinger()
+        {
+            using var session = Start();
+            Sync(session, "INSERT INTO tblUserTokens (user_id, is_active, revision_no, token_type_id, token_number, valid_from, valid_to, enrolled_device_id, retry_count) VALUES (1, 1, 1, 52, '87654321', '2024-01-01 00:00:00.0000000', '2028-06-30 00:00:00.0000000', 1, 0)");
+            int from = Mark();
+            Assert.True(HostPlatformInitializer.Nfc.PresentCscsCard(Card("87654321", "Alice Walker")));
+            session.WaitForScreen("FingerprintSignInOutPage");
+            Assert.True(HostPlatformInitializer.Fingerprint.PresentFinger(Encoding.ASCII.GetBytes("SRXFP1:alice:right-index:0b6d52fa9e13")));
+            Assert.Equal(new[] { "FingerprintSignInOutPage", "IdentificationPage" }, Steps(from).Take(2));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
+        }
+
+        // J10: a card presented on CscsVerifyPage shows its holder, number and type.
+        [Fact]
+        public void VerifyCscsCard()
+        {
+            using var session = Start();
+            Exec("CscsNFCVerfiyCommand");
+            session.WaitForScreen("CscsVerifyPage");
+            Assert.True(HostPlatformInitializer.Nfc.PresentCscsCard(Card("12345678", "Ben Carter")));
+            Until(() => (bool)Get("IsCSCSScanSuccessful"), "card details");
+            Assert.Equal("Ben Carter", Get("CSCSUserName"));
+            Assert.Contains("12345678", (string)Get("CSCSCardNumber"));
+            Assert.Contains("Skilled Worker", (string)Get("CSCSCardType"));
+        }
+
+        // J11/J12: with project choice and labour tracking on, Dan goes through every step in the code's order, and
+        // his choices (Millbrook Depot, its PPE, the journey, the Yard zone) land in the time log's rows.
+        [Fact]
+        public void StepsInOrderAndChoicesSaved()
+        {
+            using var session = Start();
+            Sync(session, "UPDATE tblDevices SET config_settings = config_settings || 'multiprojectsignin=1;capturewbstype=0;capturewbs=1;' WHERE device_id = 1");
+            Assert.Equal(new[] { "IdentificationPage", "ProjectSignInOutPage", "DataProtectionStatementPage", "HealthAndSafetyPage",
+                "PPEPage", "CarbonCapturePage", "LabourTrackingPage", "SignInOutCameraPage", "HomePage" }, Steps(PickByName("SignInCommand", "Dan", "Dan Evans")));
+
+            int time = Device<int>("SELECT time_id FROM tblTimeLogs WHERE user_id = 4 AND location_id = 2 AND logoff_date IS NULL");
+            Assert.Equal(3, Device<int>("SELECT login_zone_id FROM tblTimeLogsGeoLocation WHERE time_id = ?", time));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblBREEAM WHERE time_id_in = ? AND journey_type_id = 1 AND fuel_type_id = 2 AND mileage_in = 12 AND car_reg = 'AB12CDE'", time));
+            Assert.Equal(Face, Device<byte[]>("SELECT login_image FROM tblTimeLogsImages WHERE time_id = ?", time));
+            Assert.Equal(2, Device<int>("SELECT ppe_id FROM tblUserPPE WHERE user_id = 4 AND location_id = 2"));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblUserLocations WHERE user_id = 4 AND location_id = 2 AND is_ds_accepted = 1 AND is_inducted = 1 AND is_jobsafety = 1"));
+        }
+
+        // J12: with the seed's WBS step, the structure type picked is kept with the time log.
+        [Fact]
+        public void WorkBreakStructureSaved()
+        {
+            using var session = Start();
+            Assert.Contains("WorkBreakStructurePage", PinFromHome(session, "2222"));
+            Assert.Equal(2, Device<int>("SELECT wbs_type_id FROM tblTimeLogsGeoLocation JOIN tblTimeLogs USING (time_id) WHERE user_id = 2"));
+        }
+
+        /// <summary>A synced session on the Home tab, with Alice's face in front of the camera.</summary>
+        static AppSession Start()
+        {
+            var session = AppSession.Synced();
+            HostPlatformInitializer.Camera.Photo = Face;
+            return session;
+        }
+
+        /// <summary>Changes the server's data, syncs from the Sync tab until the app reports it done, and goes back to Home.</summary>
+        static void Sync(AppSession session, params string[] sql)
+        {
+            foreach (string s in sql) session.ServerScalar(s);
+            ShowTab<SyncPage>(session);
+            var sync = (SyncPageViewModel)Vm();
+            bool done = false;
+            object listener = new object();
+            MessagingCenter.Subscribe<SyncStatusMessage>(listener, "BackgroundSync", m => done |= m.syncStatus == SyncResultStatus.CompletedOnSuccess);
+            HeadlessPlatform.Run(() => sync.OnSyncButtonClicked.Execute());
+            Until(() => done, "sync");
+            MessagingCenter.Unsubscribe<SyncStatusMessage>(listener, "BackgroundSync");
+            ShowTab<HomePage>(session);
+        }
+
+        static void ShowTab<TPage>(AppSession session) where TPage : Page
+        {
+            HeadlessPlatform.Run(() =>
+            {
+                var tabs = (TabbedPage)((NavigationPage)Application.Current.MainPage).RootPage;
+                tabs.CurrentPage = tabs.Children.OfType<TPage>().First();
+            });
+            session.WaitForScreen(typeof(TPage).Name);
+        }
+
+        /// <summary>Taps the Home button, searches (when given) and taps the operative's name; returns the mark of the next page.</summary>
+        static int PickByName(string homeCommand, string search, string name)
+        {
+            Exec(homeCommand);
+            Until(() => HeadlessPlatform.Screen == "SignInOutPage", "SignInOutPage");
+            if (search != null) Set("SearchText", search);
+            OperativeDetailModel item = null;
+            Until(() => (item = ((IEnumerable)Get("SignInOutItemList")).Cast<OperativeDetailModel>().FirstOrDefault(o => o.FullName == name)) != null, name);
+            int from = Mark();
+            Exec("UserListItemTappedCommand", item);
+            return from;
+        }
+
+        /// <summary>Signs in or out with the PIN from the Home PIN tile; returns the pages shown.</summary>
+        static List<string> PinFromHome(AppSession session, string pin)
+        {
+            int from = Mark();
+            Exec("PinImageTappedCommand");
+            session.WaitForScreen("PinNumberInputPage");
+            Pin(pin);
+            return Steps(from);
+        }
+
+        static void OnSite(int count) => Until(() => (string)Get("OperativeCountText") == count + " Operative on Site", "Home refreshed");
+
+        static void Pin(string pin)
+        {
+            foreach (char digit in pin) Exec("NumberButtonCommand", digit.ToString());
+            Exec("NextButtonCommand");
+        }
+
+        static void Finger(AppSession session, string template)
+        {
+            Exec("FingerprintSignOutCommand");
+            session.WaitForScreen("FingerprintSignInOutPage");
+            Assert.True(HostPlatformInitializer.Fingerprint.PresentFinger(Encoding.ASCII.GetBytes(template)));
+        }
+
+        static CSCSCardModel Card(string number, string holder) => new CSCSCardModel
+        {
+            CardRegNo = number, HolderFullName = holder, CardType = "Skilled Worker", CardColor = "Blue", ExpiryDate = "2028-06-30",
+            FrontImage = Face, BackImage = Face, HolderPicture = Face
+        };
+
+        /// <summary>How many pages were shown so far: Steps lists those shown after it.</summary>
+        static int Mark() => HeadlessPlatform.Screens.Count;
+
+        /// <summary>
+        /// Goes through the sign-in/out steps as they come until Home shows again, making the same choices each time;
+        /// returns the pages shown since the mark.
+        /// </summary>
+        static List<string> Steps(int from)
+        {
+            int seen = from;
+            while (true)
+            {
+                Until(() => HeadlessPlatform.Screens.Count > seen, "next step");
+                HeadlessPlatform.WaitIdle();
+                seen = HeadlessPlatform.Screens.Count;
+                switch (HeadlessPlatform.Screen)
+                {
+                    case "HomePage":
+                        return HeadlessPlatform.Screens.Skip(from).ToList();
+                    case "IdentificationPage":
+                        Exec("NextButtonCommand");
+                        break;
+                    case "ProjectSignInOutPage":
+                        Exec("SelectCommand", Item("Locations", "Millbrook Depot"));
+                        Exec("NextCommand");
+                        break;
+                    case "DataProtectionStatementPage":
+                        Set("IsAccepted", true);
+                        Exec("NextCommand");
+                        break;
+                    case "HealthAndSafetyPage":
+                        Set("IsAccepted", true);
+                        Exec("NextButtonCommand");
+                        break;
+                    case "PPEPage":
+                        Item("PPEList", "Hi-vis vest");
+                        foreach (object ppe in (IEnumerable)Get("PPEList")) Exec("ItemTappedCommand", ppe);
+                        Set("IsAccepted", true);
+                        Exec("NextButtonCommand");
+                        break;
+                    case "CarbonCapturePage":
+                        Item("FuelTypesList", "Diesel");
+                        Set("JourneyTypePickerSelectedIndex", 0);
+                        Set("FuelTypePickerSelectedIndex", 1);
+                        Set("Mileage", "12");
+                        Set("CarRegistration", "AB12CDE");
+                        Exec("NextCommand");
+                        break;
+                    case "WorkBreakStructurePage":
+                        Exec("SelectCommand", Item("WBSList", "Plant"));
+                        Exec("NextCommand");
+                        break;
+                    case "LabourTrackingPage":
+                        Set("SelectedZone", Item("ZonesList", "Yard"));
+                        Exec("NextCommand");
+                        break;
+                    case "SignInOutCameraPage":
+                        Exec("CompleteCommand");
+                        break;
+                }
+            }
+        }
+
+        static T Device<T>(string sql, params object[] args) => DatabaseManager.GetInstance().GetSQLiteConnection.ExecuteScalar<T>(sql, args);
+
+        // The view model of the page shown, reached by reflection (several are internal to the app).
+        static object Vm() => HeadlessPlatform.Run(() =>
+        {
+            var page = HeadlessPlatform.CurrentPage;
+            return (page is TabbedPage tabs ? tabs.CurrentPage : page).BindingContext;
+        });
+
+        static object Get(string property)
+        {
+            var vm = Vm();
+            return HeadlessPlatform.Run(() => vm.GetType().GetProperty(property).GetValue(vm));
+        }
+
+        static void Set(string property, object value)
+        {
+            var vm = Vm();
+            HeadlessPlatform.Run(() => vm.GetType().GetProperty(property).SetValue(vm, value));
+            HeadlessPlatform.WaitIdle();
+        }
+
+        static void Exec(string command, object parameter = null)
+        {
+            var cmd = (ICommand)Get(command);
+            HeadlessPlatform.Run(() => cmd.Execute(parameter));
+            HeadlessPlatform.WaitIdle();
+        }
+
+        /// <summary>Waits for the item of the list that shows this text.</summary>
+        static object Item(string list, string text)
+        {
+            object item = null;
+            Until(() => (item = ((IEnumerable)Get(list) ?? new object[0]).Cast<object>().FirstOrDefault(x => x.GetType().GetProperties()
+                .Any(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0 && (string)p.GetValue(x) == text))) != null, $"{text} in {list}");
+            return item;
+        }
+
+        static void Until(Func<bool> condition, string what) =>
+            Assert.True(HeadlessPlatform.WaitFor(condition, TimeSpan.FromSeconds(60)), $"timed out: {what}, on {HeadlessPlatform.Screen}; alerts: {string.Join(" / ", HeadlessPlatform.Alerts)}");
+    }
+}
