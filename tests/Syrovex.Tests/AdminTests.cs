@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Windows.Input;
 using Syrovex.Database;
 using Syrovex.Host;
 using Syrovex.Host.Services;
@@ -13,15 +11,13 @@ using Syrovex.Views.Setting;
 using Syrovex.Views.Sync;
 using Xamarin.Forms;
 using Xunit;
+using static Syrovex.Tests.Drive;
 
 namespace Syrovex.Tests
 {
     /// <summary>The admin menu's jobs (J17-J22), reached from the Settings tab with the admin PIN.</summary>
     public class AdminTests
     {
-        // The seed's 16x16 PNG, shown to the camera as a face.
-        static readonly byte[] Face = Convert.FromHexString("89504e470d0a1a0a0000000d4948445200000010000000100802000000909168360000004b4944415478da633871e7034988018dff6cdf0234844f03a66a4c3d0c0455a3e961204635b21e0634d51a722278b8583410b464b86840d6334d43030d61095672228e9ca4414ee2230601008c3f57572fa449580000000049454e44ae426082");
-
         // J17: with facial recognition switched on at the server, a new operative goes through every step; the rows are
         // stored and the SMS and email verifications reach the server.
         [Fact]
@@ -29,7 +25,7 @@ namespace Syrovex.Tests
         {
             using var session = AppSession.Synced();
             session.ServerScalar("UPDATE tblDevices SET config_settings = config_settings || 'biometricfacialrecognition=1;' WHERE device_id = 1");
-            var sync = ShowTab<SyncPage, SyncPageViewModel>(session);
+            var sync = Tab<SyncPage, SyncPageViewModel>(session);
             HeadlessPlatform.Run(() => sync.OnSyncButtonClicked.Execute());
             Until(() => AppSettingsRepository.GetInstance().IsFacialRecognition && !LocalPropertiesStorage.GetIsSyncRunning(), "settings synced");
 
@@ -121,7 +117,7 @@ namespace Syrovex.Tests
 
             Assert.Equal(2L, session.ServerScalar("SELECT location_id FROM tblDevices WHERE device_id = 1"));
             Assert.Equal(3L, session.ServerScalar("SELECT zone_id FROM tblDevices WHERE device_id = 1"));
-            var home = ShowTab<HomePage, HomePageViewModel>(session);
+            var home = Tab<HomePage, HomePageViewModel>(session);
             Until(() => home.ProjectName == "Millbrook Depot" && home.ZoneName == "Yard", "new project on home");
         }
 
@@ -184,9 +180,8 @@ namespace Syrovex.Tests
         /// <summary>Opens the admin options with the admin PIN and taps the option (if any), then waits for its page (if any).</summary>
         static void Admin(AppSession session, string option, string page)
         {
-            ShowTab<SettingsPage, SettingsPageViewModel>(session);
-            foreach (char digit in "4321") Exec("NumberButtonCommand", digit.ToString());
-            Exec("NextButtonCommand");
+            Tab<SettingsPage, SettingsPageViewModel>(session);
+            Pin("4321");
             session.WaitForScreen("AdminOptionsPage");
             if (option != null) Tap("GroupedAdminOptionsModel", option);
             if (page != null) session.WaitForScreen(page);
@@ -235,58 +230,5 @@ namespace Syrovex.Tests
                     .AddStroke(new[] { new Point(1, 1), new Point(30, 12), new Point(60, 3) }));
             Exec("FinishCommand", profile);
         }
-
-        static TVm ShowTab<TPage, TVm>(AppSession session) where TPage : Page where TVm : class
-        {
-            HeadlessPlatform.Run(() =>
-            {
-                var tabs = (TabbedPage)((NavigationPage)Application.Current.MainPage).RootPage;
-                tabs.CurrentPage = tabs.Children.OfType<TPage>().First();
-            });
-            session.WaitForScreen(typeof(TPage).Name);
-            return session.ViewModel<TVm>();
-        }
-
-        // The view model of the page shown, reached by reflection (several are internal to the app).
-        static object Vm() => HeadlessPlatform.Run(() =>
-        {
-            var page = HeadlessPlatform.CurrentPage;
-            return (page is TabbedPage tabs ? tabs.CurrentPage : page).BindingContext;
-        });
-
-        static object Get(string property)
-        {
-            var vm = Vm();
-            return HeadlessPlatform.Run(() => vm.GetType().GetProperty(property).GetValue(vm));
-        }
-
-        static void Set(string property, object value)
-        {
-            var vm = Vm();
-            HeadlessPlatform.Run(() => vm.GetType().GetProperty(property).SetValue(vm, value));
-            HeadlessPlatform.WaitIdle();
-        }
-
-        static void Exec(string command, object parameter = null)
-        {
-            var cmd = (ICommand)Get(command);
-            HeadlessPlatform.Run(() => cmd.Execute(parameter));
-            HeadlessPlatform.WaitIdle();
-        }
-
-        /// <summary>Waits for the item of the list (or of a group in it) that shows this text, and taps it.</summary>
-        static void Tap(string list, string text, string command = "ItemTappedCommand")
-        {
-            bool Shows(object item) => item.GetType().GetProperties()
-                .Any(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0 && (string)p.GetValue(item) == text);
-            object item = null;
-            Until(() => (item = ((IEnumerable)Get(list) ?? new object[0]).Cast<object>()
-                .SelectMany(x => x is IEnumerable group ? group.Cast<object>().Prepend(x) : new[] { x })
-                .FirstOrDefault(Shows)) != null, $"{text} in {list}");
-            Exec(command, item);
-        }
-
-        static void Until(Func<bool> condition, string what) =>
-            Assert.True(HeadlessPlatform.WaitFor(condition, TimeSpan.FromSeconds(60)), $"timed out: {what}, on {HeadlessPlatform.Screen}; alerts: {string.Join(" / ", HeadlessPlatform.Alerts)}");
     }
 }

@@ -8,8 +8,8 @@ using Syrovex.Views.DeviceInfo;
 using Syrovex.Views.Home;
 using Syrovex.Views.Setting;
 using Syrovex.Views.Sync;
-using Xamarin.Forms;
 using Xunit;
+using static Syrovex.Tests.Drive;
 
 namespace Syrovex.Tests
 {
@@ -32,7 +32,7 @@ namespace Syrovex.Tests
         public void AdminPinOpensAdminOptions()
         {
             using var session = AppSession.Synced();
-            var vm = ShowTab<SettingsPage, SettingsPageViewModel>(session);
+            var vm = Tab<SettingsPage, SettingsPageViewModel>(session);
             EnterPin(vm, "4321");
             session.WaitForScreen("AdminOptionsPage");
         }
@@ -42,7 +42,7 @@ namespace Syrovex.Tests
         public void ThreeWrongAdminPinsLock()
         {
             using var session = AppSession.Synced();
-            var vm = ShowTab<SettingsPage, SettingsPageViewModel>(session);
+            var vm = Tab<SettingsPage, SettingsPageViewModel>(session);
             for (int i = 0; i < 3; i++) EnterPin(vm, "1111", true);
             Assert.Contains("entered incorrectly 3 consecutive times, wait 60 minutes to unlock this", HeadlessPlatform.Alerts.Last());
             Assert.Contains("AdminPinLocked=1", DatabaseManager.GetInstance().GetDeviceModel().GetAwaiter().GetResult().config_settings);
@@ -61,7 +61,7 @@ namespace Syrovex.Tests
             session.ServerScalar("INSERT INTO tblTimeLogs (time_id, location_id, supplier_id, user_id, user_type_id, trade_id, visit_type_id, login_device_id, login_date) VALUES (2, 1, 3, 3, 1, 2, 1, 1, @p0)",
                 DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
-            var vm = ShowTab<SyncPage, SyncPageViewModel>(session);
+            var vm = Tab<SyncPage, SyncPageViewModel>(session);
             Assert.True(HeadlessPlatform.WaitFor(() => !vm.IsLoading));
             int last = vm.SyncLogsList.Select(r => r.log_id).DefaultIfEmpty().Max();
             HeadlessPlatform.Run(() => vm.OnSyncButtonClicked.Execute());
@@ -79,7 +79,7 @@ namespace Syrovex.Tests
 
             // Close; the pulled open visit shows on home.
             HeadlessPlatform.Run(() => description.CancelCommand.Execute());
-            var home = ShowTab<HomePage, HomePageViewModel>(session);
+            var home = Tab<HomePage, HomePageViewModel>(session);
             Assert.True(HeadlessPlatform.WaitFor(() => home.OperativeCountText == "1 Operative on Site"));
         }
 
@@ -88,7 +88,7 @@ namespace Syrovex.Tests
         public void DeviceInfoListsSettingsAndLogs()
         {
             using var session = AppSession.Synced();
-            var vm = ShowTab<DeviceInfoPage, DeviceInfoPageViewModel>(session);
+            var vm = Tab<DeviceInfoPage, DeviceInfoPageViewModel>(session);
             Assert.True(HeadlessPlatform.WaitFor(() => vm.InfoList.Any(i => i.DName == "manualsignin")));
             Assert.Contains(vm.InfoList, i => i.DName == "manualsignin" && i.DValue == "3");
             Assert.Contains(vm.InfoList, i => i.DName == "Time Between Sync" && i.DValue == "30 Mins");
@@ -97,18 +97,6 @@ namespace Syrovex.Tests
             session.WaitForScreen("DeviceLogsPage");
             var logs = session.ViewModel<DeviceLogsPageViewModel>();
             Assert.True(HeadlessPlatform.WaitFor(() => logs.Logs?.Contains(DateTime.Now.ToString("dd/MM/yy") + " @ ") == true));
-        }
-
-        /// <summary>Taps the MainPage tab showing TPage and returns its view model.</summary>
-        static TVm ShowTab<TPage, TVm>(AppSession session) where TPage : Page where TVm : class
-        {
-            HeadlessPlatform.Run(() =>
-            {
-                var tabs = (TabbedPage)((NavigationPage)Application.Current.MainPage).RootPage;
-                tabs.CurrentPage = tabs.Children.OfType<TPage>().First();
-            });
-            session.WaitForScreen(typeof(TPage).Name);
-            return session.ViewModel<TVm>();
         }
 
         /// <summary>Taps the PIN digits and Next; with alert, waits for the alert it answers with.</summary>

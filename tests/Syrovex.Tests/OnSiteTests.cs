@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Input;
 using Syrovex.CustomCells;
 using Syrovex.Database;
 using Syrovex.Database.Tables;
@@ -14,6 +12,7 @@ using Syrovex.Views.OnSite;
 using Syrovex.Views.Sync;
 using Xamarin.Forms;
 using Xunit;
+using static Syrovex.Tests.Drive;
 
 namespace Syrovex.Tests
 {
@@ -22,16 +21,13 @@ namespace Syrovex.Tests
     {
         const string AliceThumb = "SRXFP1:alice:right-thumb:7f3a9c21e4b8";
 
-        // The seed's 16x16 PNG, shown to the camera.
-        static readonly byte[] Photo = Convert.FromHexString("89504e470d0a1a0a0000000d4948445200000010000000100802000000909168360000004b4944415478da633871e7034988018dff6cdf0234844f03a66a4c3d0c0455a3e961204635b21e0634d51a722278b8583410b464b86840d6334d43030d61095672228e9ca4414ee2230601008c3f57572fa449580000000049454e44ae426082");
-
         // J13: the list shows the three signed in, narrowed by search and by zone; the admin PIN unlocks the detailed
         // rows, and a row opens the operative's sign-in details.
         [Fact]
         public void OnSiteListFiltersAndShowsDetails()
         {
             using var session = SignedInAliceBenChloe();
-            var vm = ShowOnSite(session);
+            var vm = Tab<OnSitePage, OnSitePageViewModel>(session);
             Until(() => Names(vm) == "Alice,Ben,Chloe", "three on site");
             Set("SearchText", "ben");
             Until(() => Names(vm) == "Ben", "search");
@@ -61,7 +57,7 @@ namespace Syrovex.Tests
         public void EvacuationRollCallSigned()
         {
             using var session = SignedInAliceBenChloe();
-            ShowOnSite(session);
+            Tab<OnSitePage, OnSitePageViewModel>(session);
             Click("Log Evac/Toolbox");
             session.WaitForScreen("EvacuationTypePage");
             TapRow("Fire evacuation");
@@ -106,7 +102,7 @@ namespace Syrovex.Tests
             Pin("4321");
             session.WaitForScreen("ManualUserSearchPage");
             Set("SearchedText", "Ben");
-            HostPlatformInitializer.Camera.Photo = Photo;
+            HostPlatformInitializer.Camera.Photo = Face;
             TapRow("Ben");
             session.WaitForScreen("SignInOutCameraPage");
             Until(() => (bool)Get("IsFinish"), "photo taken");
@@ -122,7 +118,7 @@ namespace Syrovex.Tests
             Assert.Contains(HeadlessPlatform.Alerts, a => a.StartsWith("Alert | Report saved successfully!"));
             var fail = Assert.Single(DatabaseManager.GetInstance().GetSQLiteConnection.Query<TimeLogFailEventsTable>("SELECT * FROM tblTimeLogFailEvents"));
             Assert.Equal((2, 1, "Finger not read after three tries"), (fail.user_id, fail.logged_by_user_id, fail.note));
-            Assert.Equal(Photo, fail.image);
+            Assert.Equal(Face, fail.image);
         }
 
         /// <summary>A synced session after the server has opened visits for Alice (zone 1), Ben (zone 2) and Chloe (zone 1)
@@ -133,31 +129,15 @@ namespace Syrovex.Tests
             foreach (var (user, supplier, zone) in new[] { (1, 1, 1), (2, 2, 2), (3, 3, 1) })
                 session.ServerScalar("INSERT INTO tblTimeLogs (time_id, location_id, supplier_id, user_id, user_type_id, trade_id, visit_type_id, login_device_id, login_date, is_login_manual_entry, is_failed_identification) VALUES (100 + @p0, 1, @p1, @p0, 1, 1, 1, 1, @p3, 1, 0);" +
                     "INSERT INTO tblTimeLogsGeoLocation (time_id, login_zone_id) VALUES (100 + @p0, @p2)", user, supplier, zone, DateTime.Now.AddMinutes(-10 * user).ToString("yyyy-MM-dd HH:mm:ss.fffffff"));
-            HeadlessPlatform.Run(() => Tabs().CurrentPage = Tabs().Children.OfType<SyncPage>().First());
-            session.WaitForScreen("SyncPage");
+            Tab<SyncPage>(session);
             Exec("OnSyncButtonClicked");
             Until(() => DatabaseManager.GetInstance().GetSQLiteConnection.ExecuteScalar<int>("SELECT count(*) FROM tblTimeLogsGeoLocation WHERE time_id > 100") == 3
                         && !LocalPropertiesStorage.GetIsSyncRunning(), "visits synced");
             return session;
         }
 
-        static OnSitePageViewModel ShowOnSite(AppSession session)
-        {
-            HeadlessPlatform.Run(() => Tabs().CurrentPage = Tabs().Children.OfType<OnSitePage>().First());
-            session.WaitForScreen("OnSitePage");
-            return session.ViewModel<OnSitePageViewModel>();
-        }
-
-        static TabbedPage Tabs() => (TabbedPage)((NavigationPage)Application.Current.MainPage).RootPage;
-
         static string Names(OnSitePageViewModel vm) =>
             HeadlessPlatform.Run(() => string.Join(",", vm.SigninSignoutItemModelList.Select(o => o.first_name).OrderBy(n => n)));
-
-        static void Pin(string pin)
-        {
-            foreach (char digit in pin) Exec("NumberButtonCommand", digit.ToString());
-            Exec("NextButtonCommand");
-        }
 
         static void Finger(string template)
         {
@@ -204,31 +184,5 @@ namespace Syrovex.Tests
             });
             HeadlessPlatform.WaitIdle();
         }
-
-        // The view model of the page shown, reached by reflection (several are internal to the app).
-        static object Vm() => HeadlessPlatform.Run(() => HeadlessPlatform.CurrentPage.BindingContext);
-
-        static object Get(string property)
-        {
-            var vm = Vm();
-            return HeadlessPlatform.Run(() => vm.GetType().GetProperty(property).GetValue(vm));
-        }
-
-        static void Set(string property, object value)
-        {
-            var vm = Vm();
-            HeadlessPlatform.Run(() => vm.GetType().GetProperty(property).SetValue(vm, value));
-            HeadlessPlatform.WaitIdle();
-        }
-
-        static void Exec(string command, object parameter = null)
-        {
-            var cmd = (ICommand)Get(command);
-            HeadlessPlatform.Run(() => cmd.Execute(parameter));
-            HeadlessPlatform.WaitIdle();
-        }
-
-        static void Until(Func<bool> condition, string what) =>
-            Assert.True(HeadlessPlatform.WaitFor(condition, TimeSpan.FromSeconds(60)), $"timed out: {what}, on {HeadlessPlatform.Screen}; alerts: {string.Join(" / ", HeadlessPlatform.Alerts)}");
     }
 }

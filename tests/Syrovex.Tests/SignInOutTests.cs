@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Windows.Input;
 using Syrovex.Database;
 using Syrovex.Host;
 using Syrovex.Host.Services;
@@ -14,14 +13,13 @@ using Syrovex.Views.Home;
 using Syrovex.Views.Sync;
 using Xamarin.Forms;
 using Xunit;
+using static Syrovex.Tests.Drive;
 
 namespace Syrovex.Tests
 {
     /// <summary>Signing in and out from the Home tab (J4-J12), with the seed's settings unless a test changes them.</summary>
     public class SignInOutTests
     {
-        // The seed's 16x16 PNG: Alice's face template and what the camera sees.
-        static readonly byte[] Face = Convert.FromHexString("89504e470d0a1a0a0000000d4948445200000010000000100802000000909168360000004b4944415478da633871e7034988018dff6cdf0234844f03a66a4c3d0c0455a3e961204635b21e0634d51a722278b8583410b464b86840d6334d43030d61095672228e9ca4414ee2230601008c3f57572fa449580000000049454e44ae426082");
         static readonly byte[] OtherFace = Convert.FromHexString("89504e470d0a1a0a0000000d49484452000000010000000108000000003a7e9b550000000a4944415478da63f80f00000101000518d84e0000000049454e44ae426082");
 
         // With face recognition on and the device assigned to Alice (type 43 token '1', the device id).
@@ -226,7 +224,7 @@ namespace Syrovex.Tests
         static void Sync(AppSession session, params string[] sql)
         {
             foreach (string s in sql) session.ServerScalar(s);
-            ShowTab<SyncPage>(session);
+            Tab<SyncPage>(session);
             var sync = (SyncPageViewModel)Vm();
             bool done = false;
             object listener = new object();
@@ -234,17 +232,7 @@ namespace Syrovex.Tests
             HeadlessPlatform.Run(() => sync.OnSyncButtonClicked.Execute());
             Until(() => done, "sync");
             MessagingCenter.Unsubscribe<SyncStatusMessage>(listener, "BackgroundSync");
-            ShowTab<HomePage>(session);
-        }
-
-        static void ShowTab<TPage>(AppSession session) where TPage : Page
-        {
-            HeadlessPlatform.Run(() =>
-            {
-                var tabs = (TabbedPage)((NavigationPage)Application.Current.MainPage).RootPage;
-                tabs.CurrentPage = tabs.Children.OfType<TPage>().First();
-            });
-            session.WaitForScreen(typeof(TPage).Name);
+            Tab<HomePage>(session);
         }
 
         /// <summary>Taps the Home button, searches (when given) and taps the operative's name; returns the mark of the next page.</summary>
@@ -271,12 +259,6 @@ namespace Syrovex.Tests
         }
 
         static void OnSite(int count) => Until(() => (string)Get("OperativeCountText") == count + " Operative on Site", "Home refreshed");
-
-        static void Pin(string pin)
-        {
-            foreach (char digit in pin) Exec("NumberButtonCommand", digit.ToString());
-            Exec("NextButtonCommand");
-        }
 
         static void Finger(AppSession session, string template)
         {
@@ -355,44 +337,5 @@ namespace Syrovex.Tests
         }
 
         static T Device<T>(string sql, params object[] args) => DatabaseManager.GetInstance().GetSQLiteConnection.ExecuteScalar<T>(sql, args);
-
-        // The view model of the page shown, reached by reflection (several are internal to the app).
-        static object Vm() => HeadlessPlatform.Run(() =>
-        {
-            var page = HeadlessPlatform.CurrentPage;
-            return (page is TabbedPage tabs ? tabs.CurrentPage : page).BindingContext;
-        });
-
-        static object Get(string property)
-        {
-            var vm = Vm();
-            return HeadlessPlatform.Run(() => vm.GetType().GetProperty(property).GetValue(vm));
-        }
-
-        static void Set(string property, object value)
-        {
-            var vm = Vm();
-            HeadlessPlatform.Run(() => vm.GetType().GetProperty(property).SetValue(vm, value));
-            HeadlessPlatform.WaitIdle();
-        }
-
-        static void Exec(string command, object parameter = null)
-        {
-            var cmd = (ICommand)Get(command);
-            HeadlessPlatform.Run(() => cmd.Execute(parameter));
-            HeadlessPlatform.WaitIdle();
-        }
-
-        /// <summary>Waits for the item of the list that shows this text.</summary>
-        static object Item(string list, string text)
-        {
-            object item = null;
-            Until(() => (item = ((IEnumerable)Get(list) ?? new object[0]).Cast<object>().FirstOrDefault(x => x.GetType().GetProperties()
-                .Any(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0 && (string)p.GetValue(x) == text))) != null, $"{text} in {list}");
-            return item;
-        }
-
-        static void Until(Func<bool> condition, string what) =>
-            Assert.True(HeadlessPlatform.WaitFor(condition, TimeSpan.FromSeconds(60)), $"timed out: {what}, on {HeadlessPlatform.Screen}; alerts: {string.Join(" / ", HeadlessPlatform.Alerts)}");
     }
 }

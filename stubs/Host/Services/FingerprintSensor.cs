@@ -115,7 +115,13 @@ namespace Syrovex.Host.Services
         #region IFingerprintSyncService
         public void Init() => LocalPropertiesStorage.SaveIsSensorPresent(true);
 
-        public string GetSensorDetails() => $"Host fingerprint sensor: {GetFingerPrintCountInDB()} of {MaxTemplates} templates";
+        /// <summary>Also hands the app the sensor's user counts, which the device info page shows.</summary>
+        public string GetSensorDetails()
+        {
+            AppSettingsRepository.GetInstance().FPMaxUsers = MaxTemplates.ToString();
+            AppSettingsRepository.GetInstance().FPCurrentUsers = GetFingerPrintCountInDB().ToString();
+            return $"Host fingerprint sensor: {GetFingerPrintCountInDB()} of {MaxTemplates} templates";
+        }
 
         public int GetMaxTemplateOnDevice() => MaxTemplates;
 
