@@ -1,6 +1,7 @@
 // Stand-in for the Zumero client SDK: ZumeroClient.Sync runs a two-way sync of the device's SQLite file with the
 // sync endpoint of stubs/Server (JSON over HTTP). Triggers on every synced table note the keys of rows the device
-// inserts, changes or deletes in zumero_changes; a sync sends those rows up, then applies the server's rows and
+// inserts, changes (with the columns changed) or deletes in zumero_changes; a sync sends those rows (of a changed
+// row only its key and changed columns) up, then applies the server's rows and
 // deletions newer than the version it last saw (whole tables, created on the first sync, when it has none).
 using System;
 using System.Collections.Concurrent;
