@@ -16,8 +16,7 @@ namespace Syrovex.Database
         private static SQLiteAsyncConnection databaseAsync;
 
         /// <summary>
-        /// The table is created on first use; the create call is not awaited, so an early query can
-        /// run before it finishes.
+        /// The table is created on first use, and is there before the first query runs.
         /// </summary>
         internal static SyncLogsTableManager GetInstance()
         {
@@ -26,7 +25,7 @@ namespace Syrovex.Database
                 LocalPropertiesStorage.WriteInLocalLog("SyncLogsTableManager -> GetInstance -> Creating SQLiteAsyncConnection");
                 syncLogsTableManager = new SyncLogsTableManager();
                 databaseAsync = DatabaseManager.GetInstance().GetSQLiteAsyncConnection;
-                databaseAsync.CreateTableAsync<DeviceSyncLogTable>();
+                databaseAsync.CreateTableAsync<DeviceSyncLogTable>().GetAwaiter().GetResult();
             }
             return syncLogsTableManager;
         }

@@ -1199,11 +1199,13 @@ namespace Syrovex.ViewModels
 
         /// <summary>
         /// The NFC listener runs only while this page is shown. IsNFCPage tells other code that
-        /// card reads belong to the home screen.
+        /// card reads belong to the home screen. Every sign in or out starts here, so the last
+        /// visit's choices are cleared first.
         /// </summary>
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            SignInSignOutRepository.GetInstance().Reset();
             // The flag is set before the listener starts, so the first read already counts as a
             // home-screen read.
             AppSettingsRepository.GetInstance().IsNFCPage = true;

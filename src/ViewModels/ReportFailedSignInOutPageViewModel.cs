@@ -32,6 +32,7 @@ namespace Syrovex.ViewModels
 
             _repository = ReportFailedSignInOutRepository.GetInstance;
 
+            IsNextButtonEnable = false;
             RxEditEvent();
 		}
         #endregion

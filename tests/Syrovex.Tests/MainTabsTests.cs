@@ -52,7 +52,8 @@ namespace Syrovex.Tests
             Assert.Equal("SettingsPage", HeadlessPlatform.Screen);
         }
 
-        // J23: Sync Now pushes a local change and pulls a server change; its log row opens in SyncDescriptionPage.
+        // J23: the first start's sync is in the history; Sync Now pushes a local change and pulls a server change; its
+        // log row opens in SyncDescriptionPage.
         [Fact]
         public void SyncNowPushesPullsAndLogs()
         {
@@ -63,6 +64,7 @@ namespace Syrovex.Tests
 
             var vm = Tab<SyncPage, SyncPageViewModel>(session);
             Assert.True(HeadlessPlatform.WaitFor(() => !vm.IsLoading));
+            Assert.Contains(vm.SyncLogsList, r => r.sync_status == "Success");
             int last = vm.SyncLogsList.Select(r => r.log_id).DefaultIfEmpty().Max();
             HeadlessPlatform.Run(() => vm.OnSyncButtonClicked.Execute());
             Assert.True(HeadlessPlatform.WaitFor(() => vm.SyncLogsList.Any(r => r.log_id > last), TimeSpan.FromSeconds(60)));

@@ -108,6 +108,7 @@ namespace Syrovex.Tests
             Until(() => (bool)Get("IsFinish"), "photo taken");
             Exec("CompleteCommand");
             session.WaitForScreen("ReportFailedSignInOutPage");
+            Assert.False((bool)Get("IsNextButtonEnable"));
             Set("Note", "Finger not read after three tries");
             Until(() => (bool)Get("IsNextButtonEnable"), "note entered");
             Click("Next");

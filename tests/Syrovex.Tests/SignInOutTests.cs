@@ -212,6 +212,25 @@ namespace Syrovex.Tests
             Assert.Equal(2, Device<int>("SELECT wbs_type_id FROM tblTimeLogsGeoLocation JOIN tblTimeLogs USING (time_id) WHERE user_id = 2"));
         }
 
+        // J11/J12: each visit starts afresh: after Dan's visit at Millbrook Depot with a journey and a structure type, and with
+        // BREEAM and WBS then switched off, Ben is offered the project page and his time log holds his own choice alone.
+        [Fact]
+        public void NextVisitStartsAfresh()
+        {
+            using var session = Start();
+            Sync(session, "UPDATE tblDevices SET config_settings = config_settings || 'multiprojectsignin=1;' WHERE device_id = 1");
+            Assert.Contains("WorkBreakStructurePage", Steps(PickByName("SignInCommand", "Dan", "Dan Evans")));
+            Sync(session, "UPDATE tblDevices SET config_settings = config_settings || 'capturewbstype=0;capturewbs=0;' WHERE device_id = 1", "UPDATE tblLocations SET use_BREEAM = 0");
+            int from = Mark();
+            Exec("PinImageTappedCommand");
+            session.WaitForScreen("PinNumberInputPage");
+            Pin("2222");
+            Assert.Contains("ProjectSignInOutPage", Steps(from, "Harbour Quay Tower"));
+            Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs t WHERE user_id = 2 AND location_id = 1 AND location_wbs_id IS NULL" +
+                " AND NOT EXISTS (SELECT 1 FROM tblBREEAM WHERE time_id_in = t.time_id)" +
+                " AND NOT EXISTS (SELECT 1 FROM tblTimeLogsGeoLocation WHERE time_id = t.time_id AND wbs_type_id IS NOT NULL)"));
+        }
+
         /// <summary>A synced session on the Home tab, with Alice's face in front of the camera.</summary>
         static AppSession Start()
         {
@@ -277,10 +296,10 @@ namespace Syrovex.Tests
         static int Mark() => HeadlessPlatform.Screens.Count;
 
         /// <summary>
-        /// Goes through the sign-in/out steps as they come until Home shows again, making the same choices each time;
-        /// returns the pages shown since the mark.
+        /// Goes through the sign-in/out steps as they come until Home shows again, making the same choices each time
+        /// (the project as given); returns the pages shown since the mark.
         /// </summary>
-        static List<string> Steps(int from)
+        static List<string> Steps(int from, string project = "Millbrook Depot")
         {
             int seen = from;
             while (true)
@@ -296,7 +315,7 @@ namespace Syrovex.Tests
                         Exec("NextButtonCommand");
                         break;
                     case "ProjectSignInOutPage":
-                        Exec("SelectCommand", Item("Locations", "Millbrook Depot"));
+                        Exec("SelectCommand", Item("Locations", project));
                         Exec("NextCommand");
                         break;
                     case "DataProtectionStatementPage":
