@@ -221,11 +221,7 @@ namespace Syrovex.Tests
             Sync(session, "UPDATE tblDevices SET config_settings = config_settings || 'multiprojectsignin=1;' WHERE device_id = 1");
             Assert.Contains("WorkBreakStructurePage", Steps(PickByName("SignInCommand", "Dan", "Dan Evans")));
             Sync(session, "UPDATE tblDevices SET config_settings = config_settings || 'capturewbstype=0;capturewbs=0;' WHERE device_id = 1", "UPDATE tblLocations SET use_BREEAM = 0");
-            int from = Mark();
-            Exec("PinImageTappedCommand");
-            session.WaitForScreen("PinNumberInputPage");
-            Pin("2222");
-            Assert.Contains("ProjectSignInOutPage", Steps(from, "Harbour Quay Tower"));
+            Assert.Contains("ProjectSignInOutPage", PinFromHome(session, "2222", "Harbour Quay Tower"));
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs t WHERE user_id = 2 AND location_id = 1 AND location_wbs_id IS NULL" +
                 " AND NOT EXISTS (SELECT 1 FROM tblBREEAM WHERE time_id_in = t.time_id)" +
                 " AND NOT EXISTS (SELECT 1 FROM tblTimeLogsGeoLocation WHERE time_id = t.time_id AND wbs_type_id IS NOT NULL)"));
@@ -267,14 +263,14 @@ namespace Syrovex.Tests
             return from;
         }
 
-        /// <summary>Signs in or out with the PIN from the Home PIN tile; returns the pages shown.</summary>
-        static List<string> PinFromHome(AppSession session, string pin)
+        /// <summary>Signs in or out with the PIN from the Home PIN tile (choosing the project given); returns the pages shown.</summary>
+        static List<string> PinFromHome(AppSession session, string pin, string project = "Millbrook Depot")
         {
             int from = Mark();
             Exec("PinImageTappedCommand");
             session.WaitForScreen("PinNumberInputPage");
             Pin(pin);
-            return Steps(from);
+            return Steps(from, project);
         }
 
         static void OnSite(int count) => Until(() => (string)Get("OperativeCountText") == count + " Operative on Site", "Home refreshed");
