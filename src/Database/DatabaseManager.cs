@@ -2702,7 +2702,7 @@ namespace Syrovex.Database
          * \param IEnumerable<UserPPEModel> ppe type list
          * \return void
          * */
-        async internal void InsertUserPPEData(int userID, int locationId, IEnumerable<UserPPEModel> ppeTypes)
+        async internal Task InsertUserPPEData(int userID, int locationId, IEnumerable<UserPPEModel> ppeTypes)
         {
             try
             {

@@ -132,7 +132,7 @@ namespace Syrovex.Database
                     // Existing PPE rows for this user and site are deleted before the new
                     // selection is inserted, so only the latest selection remains.
                     await _database.DeleteUserPPEDataForUserAndLocation(SignInSignOutRepository.UserID, locationId);
-                    _database.InsertUserPPEData(SignInSignOutRepository.UserID, locationId, SignInSignOutRepository.SelectedPPEList);
+                    await _database.InsertUserPPEData(SignInSignOutRepository.UserID, locationId, SignInSignOutRepository.SelectedPPEList);
                 }
             }
             return true;

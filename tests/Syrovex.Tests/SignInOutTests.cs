@@ -186,7 +186,7 @@ namespace Syrovex.Tests
         }
 
         // J11/J12: with project choice and labour tracking on, Dan goes through every step in the code's order, and
-        // his choices (Millbrook Depot, its PPE, the journey, the Yard zone) land in the time log's rows.
+        // his choices (Millbrook Depot, every PPE item he ticks, the journey, the Yard zone) land in the time log's rows.
         [Fact]
         public void StepsInOrderAndChoicesSaved()
         {
@@ -199,7 +199,7 @@ namespace Syrovex.Tests
             Assert.Equal(3, Device<int>("SELECT login_zone_id FROM tblTimeLogsGeoLocation WHERE time_id = ?", time));
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblBREEAM WHERE time_id_in = ? AND journey_type_id = 1 AND fuel_type_id = 2 AND mileage_in = 12 AND car_reg = 'AB12CDE'", time));
             Assert.Equal(Face, Device<byte[]>("SELECT login_image FROM tblTimeLogsImages WHERE time_id = ?", time));
-            Assert.Equal(2, Device<int>("SELECT ppe_id FROM tblUserPPE WHERE user_id = 4 AND location_id = 2"));
+            Assert.Equal("1,2,3,4,5", Device<string>("SELECT group_concat(ppe_id) FROM (SELECT ppe_id FROM tblUserPPE WHERE user_id = 4 AND location_id = 2 ORDER BY ppe_id)"));
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblUserLocations WHERE user_id = 4 AND location_id = 2 AND is_ds_accepted = 1 AND is_inducted = 1 AND is_jobsafety = 1"));
         }
 
