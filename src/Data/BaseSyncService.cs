@@ -23,6 +23,7 @@ namespace Syrovex.Data
     public class BaseSyncService : ISyncService
     {
         private bool _isSyncRunning = false;
+        private static readonly object _syncStartLock = new object();
         public void setSyncTimeoutTimer()
         {
             syncTimeoutTimer.Interval = AppSettingsRepository.GetInstance().SyncTimerTimeout;
@@ -76,9 +77,15 @@ namespace Syrovex.Data
             {
 
                 // A sync is refused while another sync or a database rebuild is running; the check
-                // and the later SetSyncRunning(true) are separate steps, so two starts close
-                // together can both pass.
-                if (!_isSyncRunning && !AppSettingsRepository.GetInstance().IsRebuildRunning)
+                // and SetSyncRunning(true) happen together under a lock, so only one start passes.
+                bool startSync;
+                lock (_syncStartLock)
+                {
+                    startSync = !_isSyncRunning && !LocalPropertiesStorage.GetIsSyncRunning() && !AppSettingsRepository.GetInstance().IsRebuildRunning;
+                    if (startSync)
+                        SetSyncRunning(true);
+                }
+                if (startSync)
                 {
                     _deviceSyncLogTable.sync_start_by = startFrom;
                     
