@@ -2531,9 +2531,9 @@ namespace Syrovex.Database
 
                 if (isExist)
                 {
-                    string query = "UPDATE tblUserLocations SET is_ds_accepted = ?, ds_ack_date = ? WHERE user_id = ?";
+                    string query = "UPDATE tblUserLocations SET is_ds_accepted = ?, ds_ack_date = ? WHERE user_id = ? AND location_id = ?";
 
-                    int x = await databaseAsync.ExecuteAsync(query, true, AppDateTime.GetCurrentDateTimeString("yyyy-MM-dd HH:mm:ss"), userId);
+                    int x = await databaseAsync.ExecuteAsync(query, true, AppDateTime.GetCurrentDateTimeString("yyyy-MM-dd HH:mm:ss"), userId, locationId);
 
                     return x > 0;
                 }

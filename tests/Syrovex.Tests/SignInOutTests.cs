@@ -186,12 +186,14 @@ namespace Syrovex.Tests
         }
 
         // J11/J12: with project choice and labour tracking on, Dan goes through every step in the code's order, and
-        // his choices (Millbrook Depot, every PPE item he ticks, the journey, the Yard zone) land in the time log's rows.
+        // his choices (Millbrook Depot, every PPE item he ticks, the journey, the Yard zone) land in the time log's rows,
+        // and his data protection consent is kept for Millbrook Depot alone.
         [Fact]
         public void StepsInOrderAndChoicesSaved()
         {
             using var session = Start();
-            Sync(session, "UPDATE tblDevices SET config_settings = config_settings || 'multiprojectsignin=1;capturewbstype=0;capturewbs=1;' WHERE device_id = 1");
+            Sync(session, "UPDATE tblDevices SET config_settings = config_settings || 'multiprojectsignin=1;capturewbstype=0;capturewbs=1;' WHERE device_id = 1",
+                "INSERT INTO tblUserLocations (user_id, location_id, is_ds_accepted) VALUES (4, 1, 0)");
             Assert.Equal(new[] { "IdentificationPage", "ProjectSignInOutPage", "DataProtectionStatementPage", "HealthAndSafetyPage",
                 "PPEPage", "CarbonCapturePage", "LabourTrackingPage", "SignInOutCameraPage", "HomePage" }, Steps(PickByName("SignInCommand", "Dan", "Dan Evans")));
 
@@ -201,6 +203,7 @@ namespace Syrovex.Tests
             Assert.Equal(Face, Device<byte[]>("SELECT login_image FROM tblTimeLogsImages WHERE time_id = ?", time));
             Assert.Equal("1,2,3,4,5", Device<string>("SELECT group_concat(ppe_id) FROM (SELECT ppe_id FROM tblUserPPE WHERE user_id = 4 AND location_id = 2 ORDER BY ppe_id)"));
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblUserLocations WHERE user_id = 4 AND location_id = 2 AND is_ds_accepted = 1 AND is_inducted = 1 AND is_jobsafety = 1"));
+            Assert.Equal(0, Device<int>("SELECT is_ds_accepted FROM tblUserLocations WHERE user_id = 4 AND location_id = 1"));
         }
 
         // J12: with the seed's WBS step, the structure type picked is kept with the time log.
