@@ -31,7 +31,10 @@ namespace Syrovex.Events
         {
             var listView = bindable as ListView;
             if (listView != null)
+            {
+                listView.ItemTapped -= OnItemTapped;
                 listView.ItemTapped += OnItemTapped;
+            }
         }
 
         /// <summary>
