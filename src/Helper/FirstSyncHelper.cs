@@ -331,6 +331,7 @@ namespace Syrovex.Helper
                 }
                 if (deviceModel != null)
                 {
+                    _deviceModel = deviceModel;
                     var device = deviceModel;
                     // The synced device id must equal the sync user name; a mismatch shows
                     // InvalidData.
