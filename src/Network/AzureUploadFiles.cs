@@ -46,9 +46,8 @@ namespace Syrovex.Network
                     CloudFileDirectory sampleDir = rootDir.GetDirectoryReference(directoryRef + "/" + deviceId.ToString());
                     bool fileCreated = await sampleDir.CreateIfNotExistsAsync();
                     CloudFile cloudFile = sampleDir.GetFileReference(fileInfo.Name);
-                    // The upload task is not awaited, so true is returned before the upload
-                    // finishes and upload errors are not caught here.
-                    Task upload = cloudFile.UploadFromStreamAsync(fileInfo.stream);
+                    // The upload is awaited, so upload errors are caught and logged below.
+                    await cloudFile.UploadFromStreamAsync(fileInfo.stream);
                 }
                 return true;
             }
