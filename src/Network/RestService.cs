@@ -278,9 +278,6 @@ namespace Syrovex.Network
             }
             catch (Exception e)
             {
-                // Cancels every in-flight request on the shared client, including requests started
-                // by other callers.
-                client.CancelPendingRequests();
                 Logging.LogException(e);
             }
 
