@@ -9,14 +9,14 @@ namespace Syrovex.Services
     /// source.
     /// </summary>
     public class Timer {
-        static CancellationTokenSource _cancellationTokenSource;
+        CancellationTokenSource _cancellationTokenSource;
         readonly TimeSpan _timeSpan;
         readonly Action _callback;
         static Timer timer;
 
         /// <summary>
-        /// The static instance is never assigned, so each call creates a new Timer and shares the
-        /// static token source.
+        /// The static instance is never assigned, so each call creates a new Timer with its own
+        /// token source.
         /// </summary>
         public static Timer GetInstance(TimeSpan timeSpan, Action callback) {
             if (timer == null) {
