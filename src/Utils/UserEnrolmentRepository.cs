@@ -135,6 +135,7 @@ namespace Syrovex.Utils
             MifareCardModel = null;
 
             UserGuid = "";
+            CardNumber = "";
             TokenTypeId = -1;
 
             FaceTemplatePhoto = null;
@@ -195,6 +196,7 @@ namespace Syrovex.Utils
             TokenCount = 0;
             ProfilePhoto = null;
             UserGuid = "";
+            CardNumber = "";
             IsSendMobileVerification = false;
             IsSendEmailVerification = false;
             email_verification_status_id = null;
