@@ -127,6 +127,7 @@ namespace Syrovex.ViewModels
         /// the capture result can tell those apart from face-triggered photos.
         /// </summary>
         protected bool _isManualPhotoCapture = false;
+        private static int _faceRecTimerGeneration;
         /// <summary>
         /// While true, the timeout timer keeps ticking but does not count, so time spent away from
         /// the page is not charged against the delay.
@@ -145,8 +146,13 @@ namespace Syrovex.ViewModels
             LocalPropertiesStorage.WriteInLocalLog("CommonViewModel -> StartTimer");
             int currentTime = 0;
             int delay = AppSettingsRepository.GetInstance().FaceRecognitionDelay;
+            int generation = ++_faceRecTimerGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (generation != _faceRecTimerGeneration)
+                {
+                    return false;//A newer timeout timer has replaced this one
+                }
                 if (AppSettingsRepository.GetInstance().CountDownInProgress || LeftPage)
                 {
                     //Continue the timer in case the countdown is in progress

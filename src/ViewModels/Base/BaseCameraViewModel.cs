@@ -21,6 +21,7 @@ namespace Syrovex.ViewModels.Base
         private bool _isDataReady = false;
         private bool _isDataNotReady = true;
         private bool _isLoading = true;
+        private static int _faceRecTimerGeneration;
 
         //properties
         private bool _countdownVisible;
@@ -201,8 +202,13 @@ namespace Syrovex.ViewModels.Base
 
             int currentTime = 0;
             int delay = AppSettingsRepository.GetInstance().FaceRecognitionDelay;
+            int generation = ++_faceRecTimerGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (generation != _faceRecTimerGeneration)
+                {
+                    return false;//A newer timeout timer has replaced this one
+                }
                 if (!AppSettingsRepository.GetInstance().CountDownInProgress && !LeftPage)
                 {
                     //timer code goes here
