@@ -133,6 +133,11 @@ namespace Syrovex.ViewModels
             {
                 if (value != -1 || !(_journeyTypePickerSelectedIndex > -1))
                 {
+                    if (value == -1)
+                    {
+                        SetProperty(ref _journeyTypePickerSelectedIndex, value);
+                        return;
+                    }
                     // Choosing a journey type that does not use fuel forces the fuel picker to the
                     // "Not Applicable" row and locks both the fuel and car registration fields. A
                     // fuel-using type unlocks them again but keeps the current fuel choice.
@@ -264,14 +269,14 @@ namespace Syrovex.ViewModels
                 .Switch()
                 .Subscribe
                 (
-                    strLength =>
+                    strLength => Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         // Setting Postcode raises the change event again. The second pass finds
                         // the text already upper case, so SetProperty sees no change and the loop
                         // stops.
                         Postcode = Postcode.ToUpper();
                         IsMileageEnabled = strLength > 0 ? false : true;
-                    }
+                    })
                 );
         }
 
@@ -288,10 +293,10 @@ namespace Syrovex.ViewModels
                 .Switch()
                 .Subscribe
                 (
-                    mileage =>
+                    mileage => Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         IsPostcodeEnabled = MileageInt > 0 ? false : true;
-                    }
+                    })
                 );
         }
         #endregion
