@@ -246,9 +246,13 @@ namespace Syrovex.ViewModels
                             break;
                         case SyncStartState.NoInternet:
                             await _pageDialogService.DisplayAlertAsync("Alert", "No Internet", "Ok");
+                            _isShowSyncStatus = false;
+                            IsLoading = false;
                             break;
                         case SyncStartState.InvalidCredential:
                             await _pageDialogService.DisplayAlertAsync("Alert", Constants.SYNC_SERVICE_BUSY, "Ok");
+                            _isShowSyncStatus = false;
+                            IsLoading = false;
                             break;
                     }
                 }
