@@ -75,6 +75,8 @@ namespace Syrovex.ViewModels
                     switch (message.CscsNfcMessageStatus)
                     {
                         case CscsNfcMessageStatus.GET_IMAGE:
+                            LoadingMessage = string.Empty;
+                            IsBusy = false;
 
                             // An expired card stops here, before any number check, and the user
                             // stays on the page.
