@@ -136,7 +136,7 @@ namespace Syrovex.ViewModels
 
             // On Android the sensor query and list building run off the calling thread. The bound
             // lists are replaced in the continuation.
-            _ = System.Threading.Tasks.Task.Run(() =>
+            _ = System.Threading.Tasks.Task.Run(async () =>
               {
                   // Sensor details are requested before the rows are built. The request is skipped
                   // with no sensor or while a rebuild is running.
@@ -147,15 +147,18 @@ namespace Syrovex.ViewModels
 
                   _localInfoList.Clear();
                   AddMobileInfoToList();
-                  AddConfigSettingToList();
+                  await AddConfigSettingToListAsync();
               })
              .ContinueWith((antecedent) =>
              {
-                 InfoList.Clear();
-                 InfoList = new ObservableCollection<DeviceInfoModel>(_localInfoList);
-                 // The tablet two-column split is refreshed only on this path.
-                 DivideIntoTwoLists();
-                 StartLoading(false);
+                 Device.BeginInvokeOnMainThread(() =>
+                 {
+                     InfoList.Clear();
+                     InfoList = new ObservableCollection<DeviceInfoModel>(_localInfoList);
+                     // The tablet two-column split is refreshed only on this path.
+                     DivideIntoTwoLists();
+                     StartLoading(false);
+                 });
              });
         }
 
