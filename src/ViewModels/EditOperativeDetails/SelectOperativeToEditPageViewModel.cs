@@ -90,7 +90,7 @@ namespace Syrovex.ViewModels.EditOperativeDetails
                       return myList;
                   }))
                 .Switch()
-                .Subscribe(mydata => UpdateList(mydata));
+                .Subscribe(mydata => Device.BeginInvokeOnMainThread(() => UpdateList(mydata)));
         }
         private async Task<ObservableCollection<OperativeDetailModel>> GetOperativeDetailModels(string searchStr)
         {
