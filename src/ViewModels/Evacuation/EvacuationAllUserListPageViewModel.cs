@@ -31,7 +31,7 @@ namespace Syrovex.ViewModels.Evacuation
         /// DeinitialiseSensor only when it is false, so the pair stays balanced however often
         /// either is called.
         /// </summary>
-        private bool isDeInitCalled = false;
+        private bool isDeInitCalled = true;
 
         /// <summary>
         /// Set only by a successful fingerprint match, so the "added successfully" alert shows for
@@ -374,7 +374,7 @@ namespace Syrovex.ViewModels.Evacuation
                     return myList;
                 }))
                 .Switch()
-                .Subscribe(mydata => UpdateList(mydata));
+                .Subscribe(mydata => Device.BeginInvokeOnMainThread(() => UpdateList(mydata)));
         }
 
         private async Task<ObservableCollection<OperativeDetailModel>> GetOperativeDetailModels(string searchStr)
@@ -584,12 +584,14 @@ namespace Syrovex.ViewModels.Evacuation
                         else
                         {
                             await DisplayAlert("Alert", "Operative not found", "Ok");
+                            isDeInitCalled = true;
                             InitialiseSensor(false);
                         }
                         break;
                     case -19:
                         await DisplayAlert("Sensor TimeOut", "Fingerprint sensor timed out. Press Ok to rescan",
                             "OK");
+                        isDeInitCalled = true;
                         InitialiseSensor(false);
                         break;
                     case -26:
@@ -649,8 +651,7 @@ namespace Syrovex.ViewModels.Evacuation
                 RegisterFingerprintMessagingCenter();
                 RegisterLifeCycleMessagingCenter();
                 // The sensor is started after both subscriptions, so no early scan result or
-                // lifecycle event is missed. Marked stopped first, as nothing has started it yet.
-                isDeInitCalled = true;
+                // lifecycle event is missed.
                 InitialiseSensor(false);
             }
 
