@@ -81,7 +81,8 @@ namespace Syrovex.Tests
 
             HeadlessPlatform.Run(() => HeadlessPlatform.CurrentPage.FindByName<SignaturePad.Forms.SignaturePadView>("SignaturePadEvacuationView")
                 .AddStroke(new[] { new Point(10, 10), new Point(60, 40), new Point(120, 15) }));
-            Click("Finish");
+            // A double tap on Finish stores the roll call once.
+            Click("Finish", 2);
             session.WaitForScreen("OnSitePage");
             Assert.Equal(1, db.ExecuteScalar<int>("SELECT count(*) FROM tblEvacuation WHERE evac_type_id = 1 AND user_id = 1 AND length(evac_signature) > 0"));
             Assert.Equal("1,2", string.Join(",", db.QueryScalars<int>("SELECT user_id FROM tblEvacuationUsers ORDER BY user_id")));
@@ -150,10 +151,14 @@ namespace Syrovex.Tests
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Descendants));
 
         /// <summary>Taps the visible button showing this text.</summary>
-        static void Click(string text)
+        static void Click(string text, int times = 1)
         {
-            HeadlessPlatform.Run(() => ((IButtonController)Descendants(HeadlessPlatform.CurrentPage).OfType<Button>()
-                .First(b => b.Text == text && b.IsVisible && b.IsEnabled)).SendClicked());
+            HeadlessPlatform.Run(() =>
+            {
+                var button = (IButtonController)Descendants(HeadlessPlatform.CurrentPage).OfType<Button>()
+                    .First(b => b.Text == text && b.IsVisible && b.IsEnabled);
+                for (int i = 0; i < times; i++) button.SendClicked();
+            });
             HeadlessPlatform.WaitIdle();
         }
 

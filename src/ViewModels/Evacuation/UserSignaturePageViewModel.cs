@@ -15,6 +15,7 @@ namespace Syrovex.ViewModels.Evacuation
     {
         private Syrovex.Utils.EvacuationRepository _evacuationRepository;
         private Syrovex.Services.IDynamicAlertService _dynamicAlert;
+        private bool _isFinishing;
 
         public byte[] _signatureImage { get; set; }
 
@@ -124,12 +125,17 @@ namespace Syrovex.ViewModels.Evacuation
         /// </summary>
         private async void FinishClicked(ContentView contentView)
         {
+            if (_isFinishing)
+            {
+                return;
+            }
             if (!IsFinish)
             {
                 await _dynamicAlert.ShowIconDialog("Signature Required", "Please provide a signature before continuing", Core.IconType.OrangeExclamation, false, 5, "OK", "");
                 return;
             }
 
+            _isFinishing = true;
             // Cleared first so a failed capture never reuses the previous attempt's image.
             _signatureImage = null;
             if (contentView != null)
@@ -186,6 +192,7 @@ namespace Syrovex.ViewModels.Evacuation
             }
             else
             {
+                _isFinishing = false;
                 await _pageDialogService.DisplayAlertAsync("Alert", "Something went wrong. Please try again.", "OK");
             }
         }
