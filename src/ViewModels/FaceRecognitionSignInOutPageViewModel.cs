@@ -365,8 +365,13 @@ namespace Syrovex.ViewModels
                 return;
             }
 
-            // operativeDetail is dereferenced here without a null check. Only the dormant check
-            // above guards against null.
+            if (operativeDetail == null)
+            {
+                await ShowMessageAndReturnToHomepage("User details could not be found. Please contact your system admin", alertIcon: IconType.OrangeExclamation);
+
+                return;
+            }
+
             operativeDetail.login_image = photoFromCamera;
             _signInSignOutRepository.SignInOutPhoto = photoFromCamera;
 
