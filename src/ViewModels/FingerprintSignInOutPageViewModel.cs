@@ -106,8 +106,11 @@ namespace Syrovex.ViewModels
                             // Captured before SetData for the same reason: the CSCS check compares
                             // the card holder with the fingerprint owner.
                             int cardUserId = _signInSignOutRepository.UserID;
-                            _signInSignOutRepository.SetData(user);
-                            _signInSignOutRepository.FPMatchQuality = matchingScore;
+                            if (!isFromCSCS || cardUserId == user.user_id)
+                            {
+                                _signInSignOutRepository.SetData(user);
+                                _signInSignOutRepository.FPMatchQuality = matchingScore;
+                            }
                             var cardUser = await _database.GetCardNumberFromUserId(user.user_id);
 
                             // In the CSCS flow the fingerprint must belong to the card holder. On
@@ -115,6 +118,7 @@ namespace Syrovex.ViewModels
                             if (isFromCSCS && !(cardUserId == user.user_id))
                             {
                                 await DisplayAlert("Alert", "The given fingerprints do not match those stored for the CSCS card presented.", "OK");
+                                SendFingerPrintCaptureMessageEvent(FingerPrintStatus.onINIT);
                             }
                             else if(AppSettingsRepository.GetInstance().IsFacialRecognition && !(await _database.IsUserHasToken(user.user_id, (int)GeneralToken.FaceTemplateExists)))
                             {
@@ -171,6 +175,7 @@ namespace Syrovex.ViewModels
             IsAlertVisible = true;
             await PageDialogService.DisplayAlertAsync(title, message, cancelButton);
             IsAlertVisible = false;
+            UnsubscribeFingerPrintCaptureMessageEvents();
             SubscribeFingerPrintCaptureMessageEvents();
         }
 
