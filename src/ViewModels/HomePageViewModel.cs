@@ -1020,6 +1020,7 @@ namespace Syrovex.ViewModels
                 {
                     LocalPropertiesStorage.WriteInLocalLog("CSCS: Error in getting User info userId=" + cardSigninUserDetails.user_id + " supplierId=" + cardSigninUserDetails.supplier_id);
                     await DisplayAlert("Alert", "Error Retrieving User Information. Please try again", 5);
+                    return;
                 }
                
                 // The failed case is never assigned in this method. Only enroll, single and dual
