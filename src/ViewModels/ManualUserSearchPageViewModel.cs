@@ -199,7 +199,7 @@ namespace Syrovex.ViewModels
 				)
 				.Switch()
 				.Subscribe(
-					mydata => UpdateList(mydata)
+					mydata => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => UpdateList(mydata))
 				);
 		}
 
