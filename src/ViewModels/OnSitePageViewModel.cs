@@ -59,7 +59,15 @@ namespace Syrovex.ViewModels
 			set => SetProperty(ref _viewButtonText, value);
 		}
 
-		public bool ViewButtonEnable { get => _viewButtonEnable; set => SetProperty(ref _viewButtonEnable, value); }
+		public bool ViewButtonEnable
+		{
+			get => _viewButtonEnable;
+			set
+			{
+				SetProperty(ref _viewButtonEnable, value);
+				ToggledViewCommand?.ChangeCanExecute();
+			}
+		}
 
 		public bool IsAdminViewSelected
 		{
@@ -238,7 +246,7 @@ namespace Syrovex.ViewModels
 				)
 				.Switch()
 				.Subscribe(
-					mydata => UpdateList(mydata)
+					mydata => Device.BeginInvokeOnMainThread(() => UpdateList(mydata))
 				);
 		}
 
