@@ -165,8 +165,8 @@ namespace Syrovex.ViewModels
         }
 
         /// <summary>
-        /// async void: exceptions are caught here and only the stack trace is logged; loading stops
-        /// only on the success path.
+        /// async void: exceptions are caught here, logged and reported to the worker; loading stops
+        /// on both paths.
         /// </summary>
         private async void GetLocations()
         {
@@ -202,6 +202,7 @@ namespace Syrovex.ViewModels
             catch (Exception ex)
             {
                 _consoleLogger.WriteLine(ex.StackTrace);
+                ErrorMessage("Unable to load locations");
             }
             finally
             {
