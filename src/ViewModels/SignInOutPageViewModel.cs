@@ -132,7 +132,7 @@ namespace Syrovex.ViewModels
                     return arg.IsCancellationRequested ? new ObservableCollection<OperativeDetailModel>() : myList;
                 }))
                 .Switch()
-                .Subscribe((mydata) => UpdateList(mydata));
+                .Subscribe((mydata) => Device.BeginInvokeOnMainThread(() => UpdateList(mydata)));
         }
 
         private async Task<ObservableCollection<OperativeDetailModel>> GetOperativeDetailModels(string searchStr)
