@@ -385,7 +385,7 @@ namespace Syrovex.ViewModels.UserEnrollment
 
                 // The stored country is preferred. Otherwise the list's default is used, and the
                 // selection is null if none is marked default.
-                if (_userRepository.MobileCountryId != null)
+                if (!String.IsNullOrEmpty(_userRepository.MobileCountryId))
                 {
                     PickerSelectedItem = CountryList.FirstOrDefault(x => x.country_id == Convert.ToInt64(_userRepository.MobileCountryId));
                 }
