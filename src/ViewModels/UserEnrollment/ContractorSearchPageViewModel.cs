@@ -313,7 +313,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                     }
                 }))
                 .Switch()
-                .Subscribe(mydata => UpdateList(mydata));
+                .Subscribe(mydata => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => UpdateList(mydata)));
         }
 
         /// <summary>
@@ -355,6 +355,10 @@ namespace Syrovex.ViewModels.UserEnrollment
         private async Task<ObservableCollection<SupplierModel>> GetSupplierModels(string searchStr)
         {
             ObservableCollection<SupplierModel> suppliers = new ObservableCollection<SupplierModel>();
+            if (_savedContractorSearchList == null)
+            {
+                return suppliers;
+            }
             searchStr = searchStr.Trim().ToLower();
             if (!String.IsNullOrEmpty(searchStr))
             {
