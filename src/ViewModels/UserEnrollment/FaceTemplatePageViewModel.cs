@@ -205,6 +205,7 @@ namespace Syrovex.ViewModels.UserEnrollment
             AppCenterLogging.LogEvent("FaceTemplatePage -> ResetPhotoAndUI()");
             LocalPropertiesStorage.WriteInLocalLog("FaceTemplatePageView -> ResetPhotoAndUi");
             _userEnrolmentRepository.FaceTemplatePhoto = null;
+            _faceDetected = false;
             ShowCountdownTimer(_isCamSupportFaceDetection, !_userEnrolmentRepository.IsEditModeActive);
             _customCamera.RetakePhoto();
             ResetUI(true);
@@ -458,7 +459,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                 base.CancelClicked();
             else if (await _pageDialogService.DisplayAlertAsync("Alert", "Are you sure you want to cancel? NFC Card added on the previous screen will not be added.",
                     "Yes", "No"))
-                base.CancelYesClicked();
+                CancelYesClicked();
         }
 
         public override void CancelYesClicked()
