@@ -315,22 +315,22 @@ namespace Syrovex.ViewModels.UserEnrollment
                 }
 
                 // Only a first finger is chosen, so this tap picks the second. The highlight is
-                // redrawn only when it differs from the first finger, but the value is passed on
-                // as position 2 either way.
+                // redrawn and the value passed on as position 2 only when it differs from the
+                // first finger.
                 if (selectedFirstFinger > -1)
                 {
                     // The value is parsed as a short. Non-numeric text lands in the
                     // FormatException handler below; text outside -32768..32767 raises
                     // OverflowException instead, which that handler does not take.
                     int fingerPosition = short.Parse(fingerIndex);
-                    if (selectedFirstFinger != fingerPosition)
-                    {
-                        OnFingerSelectionUIChange(fingerPosition);
-                    }
                     // The taps do not update selectedFirstFinger or selectedSecondFinger. Both are
                     // reloaded from the capture service in OnNavigatedTo. Until then, another tap
                     // goes down the first-finger branch again and overwrites position 1.
-                    _fingerprintCaptureService.SetFingerPosition2(fingerPosition);
+                    if (selectedFirstFinger != fingerPosition)
+                    {
+                        OnFingerSelectionUIChange(fingerPosition);
+                        _fingerprintCaptureService.SetFingerPosition2(fingerPosition);
+                    }
                 }
                 else
                 {
@@ -448,6 +448,10 @@ namespace Syrovex.ViewModels.UserEnrollment
 
                         _userRepository.CurrentStep = 1;
                         await _navigationService.NavigateAsync("FingerprintCaptureGuidePage");
+                    }
+                    else
+                    {
+                        IsEnabledNext = true;
                     }
                 }
                 else if (_userRepository.IsEditModeActive && IsCompleteTickVisible)
