@@ -813,7 +813,10 @@ namespace Syrovex.ViewModels.UserEnrollment
             {
                 bool isContinue = await this._pageDialogService.DisplayAlertAsync("Sync Alert", "Sync process has completed. Do you want to continue enrol?", "Yes", "Close");
                 if(isContinue)
+                {
+                    _isShowSyncStatus = false;
                     await UpdateNewEnrolUser();
+                }
             }
         }
     }
