@@ -68,6 +68,19 @@ namespace Syrovex.Tests
             Assert.Equal(1L, session.ServerScalar("SELECT count(*) FROM srv_verifications WHERE kind = 'email' AND address = 'zed.quinn@example.com'"));
         }
 
+        // J17: the online induction gate reads the operative tapped: Dan, whose induction here was rejected, is not enrolled.
+        [Fact]
+        public void RejectedInductionStopsEnrolment()
+        {
+            using var session = AppSession.Synced();
+            DatabaseManager.GetInstance().GetSQLiteConnection.Execute("INSERT INTO tblUserLocations (user_id, location_id, oli_inducted) VALUES (4, 1, 3)");
+            Admin(session, "Enrol new operative", "SearchOperativePage");
+            Set("SearchText", "Dan");
+            Exec("UserListItemTappedCommand", Item("OperativeSearchList", "Dan"));
+            Assert.Contains(HeadlessPlatform.Alerts, a => a.Contains("Online induction rejected for this project"));
+            Assert.Equal("SearchOperativePage", HeadlessPlatform.Screen);
+        }
+
         // J17/J18: a mobile number the verification service refuses is reported with its error and no SMS is sent.
         [Fact]
         public void InvalidMobileNumberRefused()

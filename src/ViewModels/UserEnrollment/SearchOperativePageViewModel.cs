@@ -348,8 +348,8 @@ namespace Syrovex.ViewModels.UserEnrollment
             .Throttle(TimeSpan.FromMilliseconds(700))
             .Select(x => Observable.FromAsync(async arg =>
             {
-                // ConfigureAwait(false) means the rest of this lambda, and possibly UpdateList,
-                // may run off the UI thread.
+                // ConfigureAwait(false) means the rest of this lambda may run off the UI thread.
+                // UpdateList is run on the main thread.
                 ObservableCollection<OperativeDetailModel> myList = await GetOperativeDetailModels(SearchText).ConfigureAwait(false);
 
                 // When the query is superseded or the subscription is cancelled, an empty
@@ -361,7 +361,7 @@ namespace Syrovex.ViewModels.UserEnrollment
 
                 return myList;
             })).Switch()
-            .Subscribe(mydata => UpdateList(mydata));
+            .Subscribe(mydata => Device.BeginInvokeOnMainThread(() => UpdateList(mydata)));
         }
 
         private void UpdateList(ObservableCollection<OperativeDetailModel> operativeDetailModels)
@@ -409,9 +409,9 @@ namespace Syrovex.ViewModels.UserEnrollment
             // single location. Otherwise this step skips it.
             if (AppSettingsRepository.GetInstance().MultiProjectSignIn != 1 || !await _database.HasManyLocations())
             {
-                // The induction state is read for the user id held by SignInSignOutRepository and
-                // the current location, not for the tapped item's user_id.
-                int? state = await _database.GetOnlineInductionState(SignInSignOutRepository.GetInstance().UserID, AppSettingsRepository.GetInstance().LocationDetails.location_id);
+                // The induction state is read for the tapped item's user_id and the current
+                // location.
+                int? state = await _database.GetOnlineInductionState(itemModel.user_id, AppSettingsRepository.GetInstance().LocationDetails.location_id);
                 // A null state, a success, or a pending induction while pending users are allowed
                 // all let enrolment continue. Any other state goes to FailedOnlineInductionCheck,
                 // which decides whether to stop here.
@@ -519,6 +519,7 @@ namespace Syrovex.ViewModels.UserEnrollment
 
         public void RegisterMessagingCenterForCSCSNFC()
         {
+            MessagingCenter.Unsubscribe<CscsNfcMessage>(this, "CscsMessage");
             MessagingCenter.Subscribe<CscsNfcMessage>(this, "CscsMessage", (message) =>
             {
                 // NFC messages can arrive off the UI thread. Bound properties and dialogs are
@@ -635,6 +636,7 @@ namespace Syrovex.ViewModels.UserEnrollment
 
         public void RegisterMessagingCenterForMifareNFC()
         {
+            MessagingCenter.Unsubscribe<MifareClassicNfcMessage>(this, "MifareMessage");
             MessagingCenter.Subscribe<MifareClassicNfcMessage>(this, "MifareMessage", (message) =>
             {
                 Device.BeginInvokeOnMainThread(async () =>
