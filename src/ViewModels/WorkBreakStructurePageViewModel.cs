@@ -196,6 +196,7 @@ namespace Syrovex.ViewModels
             catch (Exception ex)
             {
                 _consoleLogger.WriteLine(ex.StackTrace);
+                ErrorMessage("Unable to load WBS types");
             }
             finally
             {
