@@ -86,13 +86,13 @@ namespace Syrovex.ViewModels
             Observable.FromEventPattern<PropertyChangedEventArgs>(this, "PropertyChanged")
                 .Where(x => x.EventArgs.PropertyName == "Note")
                 .Throttle(TimeSpan.FromMilliseconds(700))
-                .Subscribe(x =>
+                .Subscribe(x => Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     if (!string.IsNullOrEmpty(Note) && Note.Length > 0)
                         IsNextButtonEnable = true;
                     else
                         IsNextButtonEnable = false;
-                });
+                }));
         }
         #endregion
 
