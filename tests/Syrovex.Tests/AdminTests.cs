@@ -15,10 +15,10 @@ using static Syrovex.Tests.Drive;
 
 namespace Syrovex.Tests
 {
-    /// <summary>The admin menu's jobs (J17-J22), reached from the Settings tab with the admin PIN.</summary>
+    /// <summary>The admin menu's jobs, reached from the Settings tab with the admin PIN.</summary>
     public class AdminTests
     {
-        // J17: with facial recognition switched on at the server, a new operative goes through every step; the rows are
+        // With facial recognition switched on at the server, a new operative goes through every step; the rows are
         // stored and the SMS and email verifications reach the server.
         [Fact]
         public void EnrolNewOperative()
@@ -68,7 +68,7 @@ namespace Syrovex.Tests
             Assert.Equal(1L, session.ServerScalar("SELECT count(*) FROM srv_verifications WHERE kind = 'email' AND address = 'zed.quinn@example.com'"));
         }
 
-        // J17: the online induction gate reads the operative tapped: Dan, whose induction here was rejected, is not enrolled.
+        // The online induction gate reads the operative tapped: Dan, whose induction here was rejected, is not enrolled.
         [Fact]
         public void RejectedInductionStopsEnrolment()
         {
@@ -81,7 +81,7 @@ namespace Syrovex.Tests
             Assert.Equal("SearchOperativePage", HeadlessPlatform.Screen);
         }
 
-        // J17/J18: a mobile number the verification service refuses is reported with its error and no SMS is sent.
+        // A mobile number the verification service refuses is reported with its error and no SMS is sent.
         [Fact]
         public void InvalidMobileNumberRefused()
         {
@@ -98,7 +98,7 @@ namespace Syrovex.Tests
             Assert.Equal(0L, session.ServerScalar("SELECT count(*) FROM srv_verifications"));
         }
 
-        // J18: an operative's trade and photo are changed.
+        // An operative's trade and photo are changed.
         [Fact]
         public void EditTradeAndPhoto()
         {
@@ -116,7 +116,7 @@ namespace Syrovex.Tests
             Assert.Equal(photo, db.ExecuteScalar<byte[]>("SELECT photo FROM tblUsers WHERE user_id = 1"));
         }
 
-        // J19: the server moves the device to the chosen project and zone, and the resync sets the device up there.
+        // The server moves the device to the chosen project and zone, and the resync sets the device up there.
         [Fact]
         public void ChangeProject()
         {
@@ -134,7 +134,7 @@ namespace Syrovex.Tests
             Until(() => home.ProjectName == "Millbrook Depot" && home.ZoneName == "Yard", "new project on home");
         }
 
-        // J20: changing the server wipes the device database, saves the server type and starts again at FirstSyncPage.
+        // Changing the server wipes the device database, saves the server type and starts again at FirstSyncPage.
         [Fact]
         public void ChangeServerResets()
         {
@@ -154,7 +154,7 @@ namespace Syrovex.Tests
             Assert.Equal(0, DatabaseManager.GetInstance().GetSQLiteConnection.ExecuteScalar<int>("PRAGMA user_version"));
         }
 
-        // J21: the log files and the database are zipped and stored in the server's upload folder.
+        // The log files and the database are zipped and stored in the server's upload folder.
         [Fact]
         public void UploadLogsAndDatabase()
         {
@@ -172,7 +172,7 @@ namespace Syrovex.Tests
             Assert.All(zips, z => Assert.True(new FileInfo(z).Length > 0));
         }
 
-        // J22: the rebuild loads the sensor with the operatives of the database that have two fingerprints, including
+        // The rebuild loads the sensor with the operatives of the database that have two fingerprints, including
         // one the sensor lacked.
         [Fact]
         public void RebuildFingerprintSensor()

@@ -15,7 +15,7 @@ namespace Syrovex.Tests
 {
     public class MainTabsTests
     {
-        // J3: home shows the device's project and zone and, with no open visit in the seed, nobody on site.
+        // Home shows the device's project and zone and, with no open visit in the seed, nobody on site.
         [Fact]
         public void HomeShowsLocationAndOnSiteCount()
         {
@@ -27,7 +27,7 @@ namespace Syrovex.Tests
             Assert.Equal("No Operatives on Site", vm.OperativeCountText);
         }
 
-        // J16: the admin PIN opens the admin options.
+        // The admin PIN opens the admin options.
         [Fact]
         public void AdminPinOpensAdminOptions()
         {
@@ -37,7 +37,7 @@ namespace Syrovex.Tests
             session.WaitForScreen("AdminOptionsPage");
         }
 
-        // J16: three wrong PINs lock the admin PIN for the auto-unlock delay; then even the right PIN is refused.
+        // Three wrong PINs lock the admin PIN for the auto-unlock delay; then even the right PIN is refused.
         [Fact]
         public void ThreeWrongAdminPinsLock()
         {
@@ -52,7 +52,7 @@ namespace Syrovex.Tests
             Assert.Equal("SettingsPage", HeadlessPlatform.Screen);
         }
 
-        // J23: the first start's sync is in the history; Sync Now pushes a local change and pulls a server change; its
+        // The first start's sync is in the history; Sync Now pushes a local change and pulls a server change; its
         // log row opens in SyncDescriptionPage.
         [Fact]
         public void SyncNowPushesPullsAndLogs()
@@ -85,7 +85,7 @@ namespace Syrovex.Tests
             Assert.True(HeadlessPlatform.WaitFor(() => home.OperativeCountText == "1 Operative on Site"));
         }
 
-        // J24/J25: device info lists the device's settings; View Logs shows today's log lines.
+        // Device info lists the device's settings; View Logs shows today's log lines.
         [Fact]
         public void DeviceInfoListsSettingsAndLogs()
         {

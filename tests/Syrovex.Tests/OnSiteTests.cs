@@ -16,12 +16,12 @@ using static Syrovex.Tests.Drive;
 
 namespace Syrovex.Tests
 {
-    /// <summary>The on-site list, the evacuation roll call and the failed sign-in report (J13-J15).</summary>
+    /// <summary>The on-site list, the evacuation roll call and the failed sign-in report.</summary>
     public class OnSiteTests
     {
         const string AliceThumb = "SRXFP1:alice:right-thumb:7f3a9c21e4b8";
 
-        // J13: the list shows the three signed in, narrowed by search and by zone; the admin PIN unlocks the detailed
+        // The list shows the three signed in, narrowed by search and by zone; the admin PIN unlocks the detailed
         // rows, and a row opens the operative's sign-in details.
         [Fact]
         public void OnSiteListFiltersAndShowsDetails()
@@ -51,7 +51,7 @@ namespace Syrovex.Tests
             Assert.Equal(("Ben Carter", "Apex Scaffolding", "Operative"), (detail.UserName, detail.SupplierName, detail.UserType));
         }
 
-        // J14: two of the three signed in are accounted for, one by tap and one by finger; a manager found by name
+        // Two of the three signed in are accounted for, one by tap and one by finger; a manager found by name
         // confirms; Finish with an empty pad is refused, then the signed roll call is stored with its operatives.
         [Fact]
         public void EvacuationRollCallSigned()
@@ -88,7 +88,7 @@ namespace Syrovex.Tests
             Assert.Equal("1,2", string.Join(",", db.QueryScalars<int>("SELECT user_id FROM tblEvacuationUsers ORDER BY user_id")));
         }
 
-        // J15: a finger the sensor does not know leads to the report: Ben is picked by the admin, photographed and
+        // A finger the sensor does not know leads to the report: Ben is picked by the admin, photographed and
         // described, Alice's finger confirms, and the report is stored with note, photo and reporter.
         [Fact]
         public void FailedFingerprintReportSaved()

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Syrovex.Tests
 {
-    /// <summary>The app's sync helper against stubs/Server. (J1 first sync and J2 registration, with a wrong code, are in StartUpTests.)</summary>
+    /// <summary>The app's sync helper against stubs/Server. (First sync and registration, with a wrong code, are in StartUpTests.)</summary>
     public class ServerSyncTests
     {
         // A manual sign in written on the device (time log, its location and photo) is in the server's database after the next sync.

@@ -17,7 +17,7 @@ using static Syrovex.Tests.Drive;
 
 namespace Syrovex.Tests
 {
-    /// <summary>Signing in and out from the Home tab (J4-J12), with the seed's settings unless a test changes them.</summary>
+    /// <summary>Signing in and out from the Home tab, with the seed's settings unless a test changes them.</summary>
     public class SignInOutTests
     {
         static readonly byte[] OtherFace = Convert.FromHexString("89504e470d0a1a0a0000000d49484452000000010000000108000000003a7e9b550000000a4944415478da63f80f00000101000518d84e0000000049454e44ae426082");
@@ -29,7 +29,7 @@ namespace Syrovex.Tests
             "INSERT INTO tblUserTokens (user_id, is_active, revision_no, token_type_id, token_number, valid_from, enrolled_device_id, retry_count) VALUES (1, 1, 1, 43, '1', '2024-01-01 00:00:00.0000000', 1, 0)",
         };
 
-        // J4: Dan (no PIN) signs in by name through the seed's steps, then signs out the same way.
+        // Dan (no PIN) signs in by name through the seed's steps, then signs out the same way.
         [Fact]
         public void ManualSignInThenSignOut()
         {
@@ -46,7 +46,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 4 AND logoff_date IS NOT NULL AND logoff_device_id = 1"));
         }
 
-        // J4: Alice has a PIN, so picking her name asks for it; a wrong PIN is refused, hers goes on.
+        // Alice has a PIN, so picking her name asks for it; a wrong PIN is refused, hers goes on.
         [Fact]
         public void NameWithPinAsksForIt()
         {
@@ -61,7 +61,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
         }
 
-        // J5: Ben's PIN on the Home PIN tile signs him in.
+        // Ben's PIN on the Home PIN tile signs him in.
         [Fact]
         public void PinSignIn()
         {
@@ -70,7 +70,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 2 AND logoff_date IS NULL"));
         }
 
-        // J4/J5: with no step between identification and the camera, signing out closes the visit instead of opening another.
+        // With no step between identification and the camera, signing out closes the visit instead of opening another.
         [Fact]
         public void SignOutStraightToCamera()
         {
@@ -83,7 +83,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 2 AND logoff_date IS NOT NULL AND time_id > 1"));
         }
 
-        // J6: Alice's thumb on the sensor signs her in.
+        // Alice's thumb on the sensor signs her in.
         [Fact]
         public void FingerprintSignIn()
         {
@@ -94,7 +94,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
         }
 
-        // J6: a finger the sensor does not know goes to UnidentifiedFingerprintPage.
+        // A finger the sensor does not know goes to UnidentifiedFingerprintPage.
         [Fact]
         public void UnknownFingerIsUnidentified()
         {
@@ -104,7 +104,7 @@ namespace Syrovex.Tests
             Assert.Equal(0, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE time_id > 1"));
         }
 
-        // J7: with face recognition on, Alice's face signs her in; her expired qualification is shown on the way.
+        // With face recognition on, Alice's face signs her in; her expired qualification is shown on the way.
         [Fact]
         public void FaceSignInShowsExpiredQualification()
         {
@@ -118,7 +118,7 @@ namespace Syrovex.Tests
             Assert.Equal(Face, Device<byte[]>("SELECT login_image FROM tblTimeLogsImages WHERE time_id = (SELECT max(time_id) FROM tblTimeLogs)"));
         }
 
-        // J7: a face that does not match Alice's template is refused: no time log, a failed event instead.
+        // A face that does not match Alice's template is refused: no time log, a failed event instead.
         [Fact]
         public void FaceNotMatchingRefused()
         {
@@ -133,7 +133,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogFailEvents WHERE user_id = 1 AND failed_token_type_id = 54"));
         }
 
-        // J8: Alice's Mifare card, then her face, signs her in.
+        // Alice's Mifare card, then her face, signs her in.
         [Fact]
         public void MifareSignIn()
         {
@@ -146,7 +146,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
         }
 
-        // J9: Ben's CSCS card (single use) signs him in.
+        // Ben's CSCS card (single use) signs him in.
         [Fact]
         public void CscsCardSignIn()
         {
@@ -157,7 +157,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 2 AND logoff_date IS NULL"));
         }
 
-        // J9: Alice's dual-use card asks for her finger, which signs her in.
+        // Alice's dual-use card asks for her finger, which signs her in.
         [Fact]
         public void CscsDualCardThenFinger()
         {
@@ -171,7 +171,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, Device<int>("SELECT count(*) FROM tblTimeLogs WHERE user_id = 1 AND logoff_date IS NULL"));
         }
 
-        // J10: a card presented on CscsVerifyPage shows its holder, number and type.
+        // A card presented on CscsVerifyPage shows its holder, number and type.
         [Fact]
         public void VerifyCscsCard()
         {
@@ -185,7 +185,7 @@ namespace Syrovex.Tests
             Assert.Contains("Skilled Worker", (string)Get("CSCSCardType"));
         }
 
-        // J11/J12: with project choice and labour tracking on, Dan goes through every step in the code's order, and
+        // With project choice and labour tracking on, Dan goes through every step in the code's order, and
         // his choices (Millbrook Depot, every PPE item he ticks, the journey, the Yard zone) land in the time log's rows,
         // and his data protection consent is kept for Millbrook Depot alone.
         [Fact]
@@ -206,7 +206,7 @@ namespace Syrovex.Tests
             Assert.Equal(0, Device<int>("SELECT is_ds_accepted FROM tblUserLocations WHERE user_id = 4 AND location_id = 1"));
         }
 
-        // J12: with the seed's WBS step, the structure type picked is kept with the time log.
+        // With the seed's WBS step, the structure type picked is kept with the time log.
         [Fact]
         public void WorkBreakStructureSaved()
         {
@@ -215,7 +215,7 @@ namespace Syrovex.Tests
             Assert.Equal(2, Device<int>("SELECT wbs_type_id FROM tblTimeLogsGeoLocation JOIN tblTimeLogs USING (time_id) WHERE user_id = 2"));
         }
 
-        // J11/J12: each visit starts afresh: after Dan's visit at Millbrook Depot with a journey and a structure type, and with
+        // Each visit starts afresh: after Dan's visit at Millbrook Depot with a journey and a structure type, and with
         // BREEAM and WBS then switched off, Ben is offered the project page and his time log holds his own choice alone.
         [Fact]
         public void NextVisitStartsAfresh()

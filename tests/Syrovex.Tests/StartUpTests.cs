@@ -10,7 +10,7 @@ namespace Syrovex.Tests
 {
     public class StartUpTests
     {
-        // J1: a fresh device known to the server syncs on first start and shows MainPage with the seeded data.
+        // A fresh device known to the server syncs on first start and shows MainPage with the seeded data.
         [Fact]
         public void FirstStartSyncsAndShowsMainPage()
         {
@@ -18,7 +18,7 @@ namespace Syrovex.Tests
             Assert.Equal(1, DatabaseManager.GetInstance().GetClientsCount().GetAwaiter().GetResult());
         }
 
-        // J1: a fresh device without a network cannot reach the server and shows the no-internet message.
+        // A fresh device without a network cannot reach the server and shows the no-internet message.
         [Fact]
         public void FirstStartWithoutNetworkShowsNoInternet()
         {
@@ -26,7 +26,7 @@ namespace Syrovex.Tests
             Assert.Equal("Please check internet connection and try again", session.ViewModel<ErrorMessagePageViewModel>().Message);
         }
 
-        // J2: a device the server does not know goes to registration; an empty code cannot be sent, a wrong one is
+        // A device the server does not know goes to registration; an empty code cannot be sent, a wrong one is
         // refused, the seeded pre-registration code registers and syncs the device.
         [Fact]
         public void UnknownDeviceRegistersWithPreRegistrationCode()
@@ -49,7 +49,7 @@ namespace Syrovex.Tests
             Assert.Equal("8d3f6a2e-1b47-4c9e-a5d2-7e0c9b4f1a36", session.ServerScalar("SELECT device_unique_id FROM tblDevices WHERE device_id = 1"));
         }
 
-        // J26: the error page shows the text of the tag it is opened with.
+        // The error page shows the text of the tag it is opened with.
         [Fact]
         public void ErrorPageShowsTextForItsTag()
         {
