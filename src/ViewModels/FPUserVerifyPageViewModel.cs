@@ -270,7 +270,7 @@ namespace Syrovex.ViewModels
         #endregion Fingerprint Message Center Subscription methods
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 DeviceInfoHelper.GetInstance.AllowRotation(true);
             }
@@ -280,7 +280,7 @@ namespace Syrovex.ViewModels
 
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 DeviceInfoHelper.GetInstance.AllowRotation(false);
             }

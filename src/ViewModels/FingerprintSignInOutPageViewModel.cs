@@ -204,7 +204,7 @@ namespace Syrovex.ViewModels
             base.OnNavigatedTo(parameters);
             // On tablets set to orientation 0, rotation is locked while this page is shown and
             // unlocked again in OnNavigatedFrom.
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 _deviceInfoHelper.AllowRotation(false);
             }
@@ -217,7 +217,7 @@ namespace Syrovex.ViewModels
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {
             base.OnNavigatedFrom(parameters);
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 _deviceInfoHelper.AllowRotation(true);
             }

@@ -463,7 +463,7 @@ namespace Syrovex.ViewModels
             // Rotation is re-enabled on tablets that are allowed to rotate, reversing the lock set
             // in OnNavigatedTo. Both subscriptions are removed so that handlers do not fire for a
             // page that has been left.
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 DeviceInfoHelper.GetInstance.AllowRotation(true);
             }
@@ -476,7 +476,7 @@ namespace Syrovex.ViewModels
 
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 DeviceInfoHelper.GetInstance.AllowRotation(false);
             }

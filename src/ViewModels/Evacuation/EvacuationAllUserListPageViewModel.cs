@@ -640,7 +640,7 @@ namespace Syrovex.ViewModels.Evacuation
 
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 DeviceInfoHelper.GetInstance.AllowRotation(false);
             }
@@ -661,7 +661,7 @@ namespace Syrovex.ViewModels.Evacuation
 
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 DeviceInfoHelper.GetInstance.AllowRotation(true);
             }

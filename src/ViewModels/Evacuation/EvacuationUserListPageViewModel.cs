@@ -579,7 +579,7 @@ namespace Syrovex.ViewModels.Evacuation
         {
             // Rotation is locked on arrival and unlocked on leaving under the same condition, so
             // the two checks must stay matched.
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 DeviceInfoHelper.GetInstance.AllowRotation(false);
             }
@@ -604,7 +604,7 @@ namespace Syrovex.ViewModels.Evacuation
         }
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {          
-            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == 0)
+            if (IsTablet && AppSettingsRepository.GetInstance().Orientation == Orientation.Automatic)
             {
                 DeviceInfoHelper.GetInstance.AllowRotation(true);
             }
