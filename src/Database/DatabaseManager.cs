@@ -1955,7 +1955,7 @@ namespace Syrovex.Database
             try
             {
                 string query = "SELECT * FROM tblUserTokens as tfp JOIN tblDevices as D ON D.device_id = tfp.token_number WHERE tfp.is_active = 1 AND user_id = ? AND token_type_id = ?";
-                List<TableUserTokens> result = await databaseAsync.QueryAsync<TableUserTokens>(query, userId, 43);
+                List<TableUserTokens> result = await databaseAsync.QueryAsync<TableUserTokens>(query, userId, (int)DonTokenTypeName.Device);
 
                 return result;
             }
@@ -3762,7 +3762,7 @@ namespace Syrovex.Database
                 user_id = userId,
                 is_active = 1,
                 revision_no = 1,
-                token_type_id = 54,
+                token_type_id = TokenTypes.FacialRecognitionToken,
                 enrolled_device_id = enrolledDeviceId,
                 token_data = faceTemplate
             };
@@ -3781,7 +3781,7 @@ namespace Syrovex.Database
 
         public async Task<bool> SubstituteOrCreateFacialRecognitionToken(byte[] faceTemplate, int userId, int enrolledDeviceId)
         {
-            var result = await MakeTokensInactiveIfExist(userId, 54);
+            var result = await MakeTokensInactiveIfExist(userId, TokenTypes.FacialRecognitionToken);
             if (result) result = await AddFacialRecognitionToken(faceTemplate, userId, enrolledDeviceId);
             return result;
         }

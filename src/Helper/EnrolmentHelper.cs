@@ -255,10 +255,10 @@ namespace Syrovex.Helper
             // token and still counts as saved.
             if(AppSettingsRepository.GetInstance().CSCSSettings == 3)
             {
-                hasSaved = await InsertUserCSCSToken(userId, 50);
-            }else if(AppSettingsRepository.GetInstance().CSCSSettings == 5)
+                hasSaved = await InsertUserCSCSToken(userId, (int)DonTokenTypeName.Card);
+            }else if(AppSettingsRepository.GetInstance().CSCSSettings == (int)CSCSSignInSettings.FingerOrCSCS)
             {
-                hasSaved = await InsertUserCSCSToken(userId, 52);
+                hasSaved = await InsertUserCSCSToken(userId, (int)DonTokenTypeName.DualAuthCardNumber);
             }else
             {
                 hasSaved = true;

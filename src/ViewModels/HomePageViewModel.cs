@@ -990,7 +990,7 @@ namespace Syrovex.ViewModels
                 // CSCSSettings can then change it.
                 CSCSUseType type = CSCSUseType.single;
 
-                if (cardSigninUserDetails.token_type_id == 52)
+                if (cardSigninUserDetails.token_type_id == (int)DonTokenTypeName.DualAuthCardNumber)
                 {
                     type = CSCSUseType.dual;
                 }
@@ -1010,7 +1010,7 @@ namespace Syrovex.ViewModels
                     {
                         type = CSCSUseType.single;
                     }
-                    else if (cscsSettings == 5)
+                    else if (cscsSettings == (int)CSCSSignInSettings.FingerOrCSCS)
                     {
                         type = CSCSUseType.dual;
                     }
@@ -1172,7 +1172,7 @@ namespace Syrovex.ViewModels
         /// </summary>
         public async Task<bool> CheckIfCannotProceedDueFacialRecognition(int userId)
         {
-            bool isUserCannotLoginAccordingFacialRecSetting = AppSettingsRepository.GetInstance().IsFacialRecognition && !await _database.IsUserHasToken(userId, 54);
+            bool isUserCannotLoginAccordingFacialRecSetting = AppSettingsRepository.GetInstance().IsFacialRecognition && !await _database.IsUserHasToken(userId, TokenTypes.FacialRecognitionToken);
            
             if (isUserCannotLoginAccordingFacialRecSetting)
             {

@@ -165,7 +165,7 @@ namespace Syrovex.ViewModels.EditOperativeDetails
             //Get Fingers from the database
             if (itemModel.TokenCount > 0)
             {
-                List<TableUserTokens> tableUserTokensList = await _database.GetTblUserTokens(itemModel.user_id, 20);//get both fingerprints in 1 call
+                List<TableUserTokens> tableUserTokensList = await _database.GetTblUserTokens(itemModel.user_id, (int)DonTokenTypeName.Fingerprint);//get both fingerprints in 1 call
                 for (int i = 0; i < tableUserTokensList.Count; i++)
                 {
                     // Finger index is token_number minus 21, e.g. token 23 gives index 2. The

@@ -444,11 +444,11 @@ namespace Syrovex.ViewModels.UserEnrollment
             string finger1 = "";
             string finger2 = "";
             string msg = "";
-            // TokenCount above zero means fingerprint tokens exist in the database. Up to 20 are
+            // TokenCount above zero means fingerprint tokens exist in the database. They are
             // loaded to name the registered fingers.
             if (itemModel.TokenCount > 0)
             {
-                List<TableUserTokens> tableUserTokensList = await _database.GetTblUserTokens(itemModel.user_id, 20);
+                List<TableUserTokens> tableUserTokensList = await _database.GetTblUserTokens(itemModel.user_id, (int)DonTokenTypeName.Fingerprint);
                 bool isFPInSensor = await _database.IsFingerprintAvailableInSensor(itemModel.user_id);
                 for (int i = 0; i < tableUserTokensList.Count; i++)
                 {

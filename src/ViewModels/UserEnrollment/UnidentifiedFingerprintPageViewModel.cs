@@ -144,7 +144,7 @@ namespace Syrovex.ViewModels.UserEnrollment
             // count reported is the one shown on this page.
             ReportFailedSignInOutRepository.GetInstance.IsReportingFailed = true;
             ReportFailedSignInOutRepository.GetInstance.FailedIdentRetryCount = Attempts;
-            ReportFailedSignInOutRepository.GetInstance.FailedTokenTypeId = 20;
+            ReportFailedSignInOutRepository.GetInstance.FailedTokenTypeId = (int)DonTokenTypeName.Fingerprint;
             // When the setting asks for an admin PIN, the report goes through the PIN page first;
             // both routes pass Page=FailedReport so the next page knows it is a failure report.
             if (AppSettingsRepository.GetInstance().AdminPIN4FailedIdLog)
