@@ -80,9 +80,9 @@ namespace Syrovex.Utils
             string page = "SignInOutCameraPage" + direction;
             if (settings.LocationDetails.use_BREEAM.Equals(1))
                 page = "CarbonCapturePage" + direction;
-            else if (settings.CaptureWBSType.Equals(1))
+            else if (settings.CaptureWBSType.Equals((int)CaptureWBSType.AtSignIn))
                 page = "WorkBreakStructurePage?Page=Sign in";
-            else if (settings.CaptureWBS.Equals(1) && (await DatabaseManager.GetInstance().GetAllLocationZones()).Any())
+            else if (settings.CaptureWBS.Equals((int)CaptureWBS.AtSignIn) && (await DatabaseManager.GetInstance().GetAllLocationZones()).Any())
                 page = "LabourTrackingPage?Page=Sign in";
             else if (settings.IsFacialRecognition)
                 page = "FaceRecognitionSignInOutPage";

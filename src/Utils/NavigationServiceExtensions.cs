@@ -34,7 +34,7 @@ namespace Syrovex.Utils
                 return await baseViewModel.NavigateToPage("CarbonCapturePage" + direction);
             }
 
-            if (appSettingsService.CaptureWBSType.Equals(1))
+            if (appSettingsService.CaptureWBSType.Equals((int)CaptureWBSType.AtSignIn))
             {
                 return await baseViewModel.NavigateToPage("WorkBreakStructurePage?Page=Sign in");
             }
@@ -42,7 +42,7 @@ namespace Syrovex.Utils
             var zonesList = await databaseManager.GetAllLocationZones();
             // The labour tracking page is used only when CaptureWBS is on and at least one zone
             // exists.
-            if (appSettingsService.CaptureWBS.Equals(1) && zonesList.Any())
+            if (appSettingsService.CaptureWBS.Equals((int)CaptureWBS.AtSignIn) && zonesList.Any())
             {
                 return await baseViewModel.NavigateToPage("LabourTrackingPage?Page=Sign in");
             }

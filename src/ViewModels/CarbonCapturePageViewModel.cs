@@ -524,14 +524,14 @@ namespace Syrovex.ViewModels
 
             if (_isSigninPage)
             {
-                if (AppSettingsRepository.GetInstance().CaptureWBSType == 1)
+                if (AppSettingsRepository.GetInstance().CaptureWBSType == (int)Core.CaptureWBSType.AtSignIn)
                 {
                     await _navigationService.NavigateAsync("WorkBreakStructurePage?Page=Sign in");
                 }
                 else
                 {
                     var zonesList = (IEnumerable<LocationDetailsModel>)await DatabaseManager.GetInstance().GetAllLocationZones();
-                    if (AppSettingsRepository.GetInstance().CaptureWBS == 1 && zonesList.Any())
+                    if (AppSettingsRepository.GetInstance().CaptureWBS == (int)Core.CaptureWBS.AtSignIn && zonesList.Any())
                     {
                         await _navigationService.NavigateAsync("LabourTrackingPage?Page=Sign in");
                     }
@@ -550,14 +550,14 @@ namespace Syrovex.ViewModels
             }
             else
             {
-                if (AppSettingsRepository.GetInstance().CaptureWBSType == 2)
+                if (AppSettingsRepository.GetInstance().CaptureWBSType == (int)Core.CaptureWBSType.AtSignOut)
                 {
                     await _navigationService.NavigateAsync("WorkBreakStructurePage?Page=Sign out");
                 }
                 else
                 {
                     var zonesList = (IEnumerable<LocationDetailsModel>)await DatabaseManager.GetInstance().GetAllLocationZones();
-                    if (AppSettingsRepository.GetInstance().CaptureWBS == 2 && zonesList.Any())
+                    if (AppSettingsRepository.GetInstance().CaptureWBS == (int)Core.CaptureWBS.AtSignOut && zonesList.Any())
                     {
                         await _navigationService.NavigateAsync("LabourTrackingPage?Page=Sign out");
                     }

@@ -126,7 +126,7 @@ namespace Syrovex.ViewModels
         protected async Task SyncDataForMobile()
         {
             if (Device.Idiom == TargetIdiom.Phone && Utils.AppSettingsRepository.GetInstance().AutoSyncAfterSignInOut &&
-            (Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == 1 || Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == 2))
+            (Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == (int)AppType.Worker || Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == (int)AppType.Both))
             {
                 ShowSyncRequired = true;
                 int currentCount = LocalPropertiesStorage.GetSyncCountOutstanding();
@@ -212,7 +212,7 @@ namespace Syrovex.ViewModels
         public void UpdateHomePageNagBar()
         {
             if (Device.Idiom == TargetIdiom.Phone && Utils.AppSettingsRepository.GetInstance().AutoSyncAfterSignInOut &&
-                            (Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == 1 || Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == 2))
+                            (Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == (int)AppType.Worker || Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == (int)AppType.Both))
             {
                 bool isAlreadyAttempting = LocalPropertiesStorage.GetIsAttemptingSync();
 
@@ -241,7 +241,7 @@ namespace Syrovex.ViewModels
         public void ShowHomePageNagbarError()
         {
             if (Device.Idiom == TargetIdiom.Phone && Utils.AppSettingsRepository.GetInstance().AutoSyncAfterSignInOut &&
-                            (Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == 1 || Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == 2))
+                            (Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == (int)AppType.Worker || Utils.AppSettingsRepository.GetInstance().IsSingleUserMode == (int)AppType.Both))
             {
                 // An empty message skips everything, including clearing the attempting flag.
                 if (!string.IsNullOrEmpty(SyncProgressMessage))

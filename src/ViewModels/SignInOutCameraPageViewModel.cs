@@ -276,8 +276,8 @@ namespace Syrovex.ViewModels
                         // Modes 1 and 2 capture the photo on demand. The "PhotoClicked" handler
                         // later receives VerifyingImage and finishes from there, so this click
                         // only triggers the capture.
-                        case 1:
-                        case 2:
+                        case (int)PreviewSetting.PreviewWithFaceDetection:
+                        case (int)PreviewSetting.PreviewWithoutFaceDetection:
                             if (SignInSignOutRepository.SignInOutPhoto == null)
                             {
                                 LocalPropertiesStorage.WriteInLocalLog("SignInOutCameraPageViewModel -> CompleteSignInOutClicked");
@@ -288,7 +288,7 @@ namespace Syrovex.ViewModels
 
                         // Mode 3 never captures automatically here; the user must supply the photo
                         // first.
-                        case 3:
+                        case (int)PreviewSetting.PreviewWithMandatoryFaceDetection:
                             if (SignInSignOutRepository.SignInOutPhoto == null)
                             {
                                 //Ask the user to take photo
@@ -340,7 +340,7 @@ namespace Syrovex.ViewModels
                     // VerifyingImage message then calls SaveAndNext from the message handler
                     // instead of from here.
                     if (AppSettingsRepository.GetInstance().PhotoCapture == 1 &&
-                        AppSettingsRepository.GetInstance().Preview == 0 &&
+                        AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewOff &&
                         !_isFaceDetection)
                     {
                         _customCamera.TakePhoto(_isFaceDetection);
@@ -407,18 +407,18 @@ namespace Syrovex.ViewModels
                 // The capture button exists only for preview 1 to 3 with photo capture on. Face
                 // detection additionally needs preview 1 or 3 and a face count above zero.
                 IsCaptureButton =
-                    (AppSettingsRepository.GetInstance().Preview == 1 ||
-                     AppSettingsRepository.GetInstance().Preview == 2 ||
-                     AppSettingsRepository.GetInstance().Preview == 3)
+                    (AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithFaceDetection ||
+                     AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithoutFaceDetection ||
+                     AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithMandatoryFaceDetection)
                     && AppSettingsRepository.GetInstance().PhotoCapture == 1;
                 _isFaceDetection =
-                    (AppSettingsRepository.GetInstance().Preview == 1 ||
-                     AppSettingsRepository.GetInstance().Preview == 3)
+                    (AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithFaceDetection ||
+                     AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithMandatoryFaceDetection)
                     && AppSettingsRepository.GetInstance().NumberOfFaceDetection>0;
                 // Modes 1 and 3 arm the 30-second auto-finish as soon as the page is set up,
                 // whether or not a photo exists yet.
-                if (AppSettingsRepository.GetInstance().Preview == 1 ||
-                    AppSettingsRepository.GetInstance().Preview == 3)
+                if (AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithFaceDetection ||
+                    AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithMandatoryFaceDetection)
                 {
                     StartTimer();
                 }
@@ -483,12 +483,12 @@ namespace Syrovex.ViewModels
             // This is computed again in SetUpPageWithSettings. It is set here because
             // ShowCountdownTimer below runs before that method.
             _isFaceDetection =
-                (AppSettingsRepository.GetInstance().Preview == 1 ||
-                 AppSettingsRepository.GetInstance().Preview == 3)
+                (AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithFaceDetection ||
+                 AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithMandatoryFaceDetection)
                 && AppSettingsRepository.GetInstance().NumberOfFaceDetection>0;
             if (AppSettingsRepository.GetInstance().PhotoCapture == 1 &&
-                (AppSettingsRepository.GetInstance().Preview == 1 ||
-                 AppSettingsRepository.GetInstance().Preview == 3))
+                (AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithFaceDetection ||
+                 AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithMandatoryFaceDetection))
             {
                 ShowCountdownTimer(_isFaceDetection);
             }
@@ -521,9 +521,9 @@ namespace Syrovex.ViewModels
                                             .GetInstance().PhotoCapture == 1
                                         && SignInSignOutRepository.SignInOutPhoto != null
                                         && (AppSettingsRepository
-                                                .GetInstance().Preview == 1
+                                                .GetInstance().Preview == (int)PreviewSetting.PreviewWithFaceDetection
                                             || AppSettingsRepository
-                                                .GetInstance().Preview == 2))
+                                                .GetInstance().Preview == (int)PreviewSetting.PreviewWithoutFaceDetection))
                                     {
                                         StartTimer(15);
                                     }
@@ -534,7 +534,7 @@ namespace Syrovex.ViewModels
                                         != null)
                                     {
                                         if (AppSettingsRepository
-                                                .GetInstance().Preview == 0
+                                                .GetInstance().Preview == (int)PreviewSetting.PreviewOff
                                             && !_isFaceDetection)
                                         {
                                             SaveAndNext();
@@ -544,7 +544,7 @@ namespace Syrovex.ViewModels
                                         // timer is pending. Otherwise the pending timer completes
                                         // the sign-in/out.
                                         if (AppSettingsRepository
-                                                .GetInstance().Preview == 1
+                                                .GetInstance().Preview == (int)PreviewSetting.PreviewWithFaceDetection
                                             && !_isTimerStarted)
                                         {
                                             SaveAndNext();
@@ -740,7 +740,7 @@ namespace Syrovex.ViewModels
                         // Only preview modes 1 and 2 force IsFinish on timeout. In mode 3,
                         // IsFinish keeps its current value, so CompleteSignInOutClicked does
                         // nothing unless a photo was already verified.
-                        if (AppSettingsRepository.GetInstance().Preview == 1 || AppSettingsRepository.GetInstance().Preview == 2)
+                        if (AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithFaceDetection || AppSettingsRepository.GetInstance().Preview == (int)PreviewSetting.PreviewWithoutFaceDetection)
                         {
                             IsFinish = true;
                         }

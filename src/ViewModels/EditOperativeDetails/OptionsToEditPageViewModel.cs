@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
+using Syrovex.Core;
 using Syrovex.Models;
 
 namespace Syrovex.ViewModels.EditOperativeDetails
@@ -35,10 +36,10 @@ namespace Syrovex.ViewModels.EditOperativeDetails
             //This list items are in sorted order. If any new item needs to be added, make sure to put it at proper index
             OperativeEditOptionsList = new ObservableCollection<NameIdModel>()
             {
-                new NameIdModel(){id=1,name="Mobile Number & Email"},
-                new NameIdModel(){id=2,name="Contractor"},
-                new NameIdModel(){id=3,name="Trade"},
-                new NameIdModel(){id=4,name="Operative Type"},
+                new NameIdModel(){id=(int)OperativeEditOptions.MobileNumber,name="Mobile Number & Email"},
+                new NameIdModel(){id=(int)OperativeEditOptions.Contractor,name="Contractor"},
+                new NameIdModel(){id=(int)OperativeEditOptions.Trade,name="Trade"},
+                new NameIdModel(){id=(int)OperativeEditOptions.OperativeType,name="Operative Type"},
             };
              
              
@@ -46,23 +47,23 @@ namespace Syrovex.ViewModels.EditOperativeDetails
             // at least one token to edit.
             if (Utils.LocalPropertiesStorage.GetIsSensorPresent() && Utils.UserEnrolmentRepository.GetInstance().TokenCount > 0)
             {
-                OperativeEditOptionsList.Add(new NameIdModel() { id = 5, name = "Fingerprint" });
+                OperativeEditOptionsList.Add(new NameIdModel() { id = (int)OperativeEditOptions.Fingerprint, name = "Fingerprint" });
             }
             // Entries are appended in ascending id order, so optional ones that are skipped leave
             // gaps in the ids but the order stays sorted.
-            OperativeEditOptionsList.Add(new NameIdModel() { id = 6, name = "Photo" });
+            OperativeEditOptionsList.Add(new NameIdModel() { id = (int)OperativeEditOptions.Photo, name = "Photo" });
             // CSCS card editing is shown only on Android tablets.
             if (IsTablet && IsAndroid)
             {
-                OperativeEditOptionsList.Add(new NameIdModel() { id = 7, name = "CSCS Card" });
+                OperativeEditOptionsList.Add(new NameIdModel() { id = (int)OperativeEditOptions.CSCSCard, name = "CSCS Card" });
             }
 
             if (Utils.AppSettingsRepository.GetInstance().IsMifareNfcScanAvaliable)
             {
-                OperativeEditOptionsList.Add(new NameIdModel() { id = 8, name = "Mifare Card" });
+                OperativeEditOptionsList.Add(new NameIdModel() { id = (int)OperativeEditOptions.Mifare, name = "Mifare Card" });
             }
             
-            OperativeEditOptionsList.Add(new NameIdModel() { id = 9, name = "Face Template" });
+            OperativeEditOptionsList.Add(new NameIdModel() { id = (int)OperativeEditOptions.FaceTemplate, name = "Face Template" });
         }
 
         /// <summary>
@@ -73,35 +74,35 @@ namespace Syrovex.ViewModels.EditOperativeDetails
         {
             switch (itemModel.id)
             {
-                case 1:
+                case (int)OperativeEditOptions.MobileNumber:
                     // Navigation is not awaited, so the tap returns at once and navigation errors
                     // are not seen here.
                     _navigationService.NavigateAsync("AddNewOperativePage");
                     break;
-                case 2:
+                case (int)OperativeEditOptions.Contractor:
                     _navigationService.NavigateAsync("ContractorSearchPage");
                     break;
-                case 3:
+                case (int)OperativeEditOptions.Trade:
                     _navigationService.NavigateAsync("TradeTypePage");
                     break;
-                case 4:
+                case (int)OperativeEditOptions.OperativeType:
                     _navigationService.NavigateAsync("OperativeTypePage");
                     break;
-                case 5:
+                case (int)OperativeEditOptions.Fingerprint:
                     // The Page parameter tells the fingerprint page it was opened for editing
                     // rather than enrolment.
                     _navigationService.NavigateAsync("FingerSelectionPage?Page=EditOperative");
                     break;
-                case 6:
+                case (int)OperativeEditOptions.Photo:
                     _navigationService.NavigateAsync("PhotoCapturePage");
                     break;
-                case 7:
+                case (int)OperativeEditOptions.CSCSCard:
                     _navigationService.NavigateAsync("OperativeCSCSCardPage");
                     break;
-                case 8:
+                case (int)OperativeEditOptions.Mifare:
                     _navigationService.NavigateAsync("MifareScanPage");
                     break;
-                case 9:
+                case (int)OperativeEditOptions.FaceTemplate:
                     _navigationService.NavigateAsync("FaceTemplatePage");
                     break;
             }

@@ -446,7 +446,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                         _fingerprintCaptureService.ResetFingerPosition2();
                         _fingerprintCaptureService.ResetFPSensorUser();
 
-                        _userRepository.CurrentStep = 1;
+                        _userRepository.CurrentStep = (int)EditFingerPrintSteps.STEP1FINGERPRINTGUIDE;
                         await _navigationService.NavigateAsync("FingerprintCaptureGuidePage");
                     }
                     else
@@ -596,7 +596,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                 {
                     // With only the first finger captured in edit mode, the step counter is moved
                     // to 3.
-                    _userRepository.CurrentStep = 3; // Since, in edit it is one finger selection.
+                    _userRepository.CurrentStep = (int)EditFingerPrintSteps.STEP3TAKEFINGERPRINT; // Since, in edit it is one finger selection.
                 }
 
                 if (_userRepository.IsEditModeActive && isFingerprintEditActive)
@@ -623,7 +623,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                 if (_userRepository.IsEditModeActive)
                 {
                     // With no finger captured in edit mode, the step counter is set to 2.
-                    _userRepository.CurrentStep = 2; // start with selection of finger index 2 for editing fingerprint
+                    _userRepository.CurrentStep = (int)EditFingerPrintSteps.STEP2TAKEFINGERPRINT; // start with selection of finger index 2 for editing fingerprint
                 }
 
                 TopMessage = HEADER_MESSAGE_1;

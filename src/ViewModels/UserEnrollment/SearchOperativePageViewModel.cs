@@ -407,7 +407,7 @@ namespace Syrovex.ViewModels.UserEnrollment
         {
             // The online induction check runs only when multi-project sign-in is off or there is a
             // single location. Otherwise this step skips it.
-            if (AppSettingsRepository.GetInstance().MultiProjectSignIn != 1 || !await _database.HasManyLocations())
+            if (AppSettingsRepository.GetInstance().MultiProjectSignIn != (int)Core.MultiProjectSignIn.Enabled || !await _database.HasManyLocations())
             {
                 // The induction state is read for the tapped item's user_id and the current
                 // location.

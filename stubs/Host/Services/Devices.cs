@@ -2,6 +2,7 @@
 using System.IO;
 using System.Threading.Tasks;
 using Plugin.Media;
+using Syrovex.Core;
 using Syrovex.Messages;
 using Syrovex.Models;
 using Syrovex.Services;
@@ -94,7 +95,8 @@ namespace Syrovex.Host.Services
         {
             var settings = AppSettingsRepository.GetInstance();
             bool watches = LocalPropertiesStorage.isFaceRecPage || UserEnrolmentRepository.GetInstance().IsCameraPageForEnrol
-                || ReportFailedSignInOutRepository.GetInstance.IsReportingFailed || settings.Preview == 1 || settings.Preview == 3;
+                || ReportFailedSignInOutRepository.GetInstance.IsReportingFailed || settings.Preview == (int)PreviewSetting.PreviewWithFaceDetection
+                || settings.Preview == (int)PreviewSetting.PreviewWithMandatoryFaceDetection;
             if (_open && _photo != null && settings.NumberOfFaceDetection > 0 && watches)
                 Device.BeginInvokeOnMainThread(Capture);
         }

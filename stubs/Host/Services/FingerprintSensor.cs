@@ -23,7 +23,7 @@ namespace Syrovex.Host.Services
     /// </summary>
     public class FingerprintSensor : IFingerprintSyncService, IFingerprintCaptureService, IFingerprintIdentifyService
     {
-        private const int FingerprintTokenType = 20, MatchScore = 90, MaxTemplates = 500;
+        private const int FingerprintTokenType = (int)DonTokenTypeName.Fingerprint, MatchScore = 90, MaxTemplates = 500;
         private const string Evacuation = "Evacuation";
 
         private readonly Dictionary<int, List<byte[]>> _templates = new Dictionary<int, List<byte[]>>();
