@@ -131,12 +131,12 @@ namespace Syrovex.Data
         {
             return _isSyncRunning;
         }
-        private void SetSyncRunning(bool x)
+        private void SetSyncRunning(bool isRunning)
         {
 
-            _isSyncRunning = x;
-            LocalPropertiesStorage.SaveIsSyncRunning(x);
-            LocalPropertiesStorage.WriteInLocalLog("SetSyncRunning : " + x);
+            _isSyncRunning = isRunning;
+            LocalPropertiesStorage.SaveIsSyncRunning(isRunning);
+            LocalPropertiesStorage.WriteInLocalLog("SetSyncRunning : " + isRunning);
            
         }
         public void RevertLocalChanges()

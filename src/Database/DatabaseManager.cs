@@ -1080,7 +1080,7 @@ namespace Syrovex.Database
 
             try
             {
-                string globalSettings = await CheckFatigue();
+                string globalSettings = await GetGlobalConfigSettings();
 
                 if (!string.IsNullOrEmpty(globalSettings))
                 {
@@ -2956,14 +2956,14 @@ namespace Syrovex.Database
                         foreach (TimeLogsResetModel log in timeLogs)
                         {
                             sb.Append("CR/LF");
-                            for (int cow = 0; cow < tableColumns.Count; cow++)
+                            for (int col = 0; col < tableColumns.Count; col++)
                             {
                                 try
                                 {
-                                    if (cow > 0)
-                                        sb.Append("|" + CommonUtil.GetPropValue(log, tableColumns[cow])?.ToString());
+                                    if (col > 0)
+                                        sb.Append("|" + CommonUtil.GetPropValue(log, tableColumns[col])?.ToString());
                                     else
-                                        sb.Append(CommonUtil.GetPropValue(log, tableColumns[cow]));
+                                        sb.Append(CommonUtil.GetPropValue(log, tableColumns[col]));
                                 }
                                 catch (Exception e)
                                 {
@@ -3887,7 +3887,7 @@ namespace Syrovex.Database
          * 
          * \return string
          * */
-        private async Task<string> CheckFatigue()
+        private async Task<string> GetGlobalConfigSettings()
         {
             try
             {

@@ -43,9 +43,9 @@ namespace Syrovex.Network
                 {
                     CloudFileDirectory rootDir = share.GetRootDirectoryReference();
                     // For example, Dev with device 42 gives "Device_Data/Dev/42".
-                    CloudFileDirectory sampleDir = rootDir.GetDirectoryReference(directoryRef + "/" + deviceId.ToString());
-                    bool fileCreated = await sampleDir.CreateIfNotExistsAsync();
-                    CloudFile cloudFile = sampleDir.GetFileReference(fileInfo.Name);
+                    CloudFileDirectory deviceDir = rootDir.GetDirectoryReference(directoryRef + "/" + deviceId.ToString());
+                    await deviceDir.CreateIfNotExistsAsync();
+                    CloudFile cloudFile = deviceDir.GetFileReference(fileInfo.Name);
                     // The upload is awaited, so upload errors are caught and logged below.
                     await cloudFile.UploadFromStreamAsync(fileInfo.stream);
                 }

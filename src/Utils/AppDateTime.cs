@@ -9,9 +9,9 @@ namespace Syrovex.Utils
     public static class AppDateTime
     {
 
-        public static string GetCurrentDateTimeString(string types)
+        public static string GetCurrentDateTimeString(string format)
         {
-            string dateTimeString = DateTime.Now.ToString(types);
+            string dateTimeString = DateTime.Now.ToString(format);
             return dateTimeString;
         }
 

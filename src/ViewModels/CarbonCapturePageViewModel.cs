@@ -641,8 +641,7 @@ namespace Syrovex.ViewModels
                 // When a postcode is present, mileage is shown as 0. For example, postcode "AB1"
                 // with a stored mileage of 12 shows Mileage "0". A null mileage shows as an empty
                 // string.
-                var aa = (Postcode != null && Postcode.Length > 0) ? 0 : breeamTemplateOld.mileage;
-                Mileage = aa + "";
+                Mileage = ((Postcode != null && Postcode.Length > 0) ? 0 : breeamTemplateOld.mileage) + "";
 
                 if (!string.IsNullOrEmpty(breeamTemplateOld.car_reg))
                 {

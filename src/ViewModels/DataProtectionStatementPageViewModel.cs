@@ -18,17 +18,17 @@ namespace Syrovex.ViewModels
         private const string SUB_TITLE_FORMAT = "Step {0} of {1} - Data Protection";
         private IRestService restService;
 
-        private string _hsDescription;
+        private string _description;
         public string Description
         {
             get
             {
-                return _hsDescription;
+                return _description;
             }
 
             set
             {
-                SetProperty(ref _hsDescription, value);
+                SetProperty(ref _description, value);
             }
         }
 

@@ -298,10 +298,10 @@ namespace Syrovex.ViewModels
             RxPreRegisterCodeEvent();
         }
 
-        void ScreenChanged(string tabIndex)
+        void ScreenChanged(string tabName)
         {
             // Any value other than REGISTER selects the pre-registration tab.
-            if (REGISTER.Equals(tabIndex))
+            if (REGISTER.Equals(tabName))
             {
                 IsRegistrationTabActive = true;
                 IsPreRegistrationTabActive = false;
@@ -349,7 +349,7 @@ namespace Syrovex.ViewModels
                         // which matches the alert text.
                         if (Name.Length < 31 && Company.Length < 31 && Mobile.Length < 16)
                         {
-                            CallRegisterDeviceSoap();
+                            CallRegisterDeviceApi();
                         }
                         else
                         {
@@ -365,13 +365,12 @@ namespace Syrovex.ViewModels
             }
         }
 
-        async void CallRegisterDeviceSoap()
+        async void CallRegisterDeviceApi()
         {
             IsLoading = true;
             IsCheckRegisterButtonEnable = false;
             IsChangeScreenButtonEnable = false;
-            var f = DeviceInfoHelper.GetInstance.IsDeviceConnected;
-            if (f)
+            if (DeviceInfoHelper.GetInstance.IsDeviceConnected)
             {
                 // The register button is disabled while the request runs, so repeat taps cannot
                 // send a second request.
@@ -480,8 +479,7 @@ namespace Syrovex.ViewModels
 
         async void PreRegistrationClicked()
         {
-            var f = DeviceInfoHelper.GetInstance.IsDeviceConnected;
-            if(f == false)
+            if(!DeviceInfoHelper.GetInstance.IsDeviceConnected)
             {
                 await _pageDialogService.DisplayAlertAsync("Error", "No internet. Please try again!", "Ok");
                 return;

@@ -21,7 +21,7 @@ namespace Syrovex.ViewModels
     {
         protected INavigationService _navigationService;
         protected IPageDialogService _pageDialogService;
-        protected IDynamicAlertService _dynamicAlert, bha;
+        protected IDynamicAlertService _dynamicAlert;
         protected ILocalLogsService _localLogsServices;
         protected DatabaseManager _database = DatabaseManager.GetInstance();
 

@@ -233,12 +233,12 @@ namespace Syrovex.ViewModels
         private async Task<bool> IsAdminPinUnLocked()
         {
             var isAdminPinLocked = AppSettingsRepository.GetInstance().AdminPinLocked;
-            var resetPinAutomatically = AppSettingsRepository.GetInstance().AdminAutoUnlockDelay;
+            var autoUnlockDelayMinutes = AppSettingsRepository.GetInstance().AdminAutoUnlockDelay;
             if (isAdminPinLocked)
             {
                 // A delay of zero or less turns auto-unlock off, leaving the lock to an
                 // administrator.
-                if (resetPinAutomatically > 0)
+                if (autoUnlockDelayMinutes > 0)
                 {
                     var lastPinLockedTime = LocalPropertiesStorage.GetSavedLastAdminRetryDateTime();
 
@@ -249,7 +249,7 @@ namespace Syrovex.ViewModels
                         var interval = AppDateTime.GetDateTimeMinutesDifferenceFromCurrent(lastPinLockedTime);
                         // Whole minutes left, e.g. a 15-minute delay locked 12 minutes ago gives
                         // 3; at 15 or more the lock lifts.
-                        var diff = resetPinAutomatically - interval;
+                        var diff = autoUnlockDelayMinutes - interval;
                         if (diff <= 0)
                         {
                             return await ApplyPinUnlock();

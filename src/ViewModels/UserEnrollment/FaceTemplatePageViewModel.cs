@@ -70,7 +70,7 @@ namespace Syrovex.ViewModels.UserEnrollment
             _userEnrolmentRepository = UserEnrolmentRepository.GetInstance();
             _customCamera = customCamera;
             _faceDetectionService = faceDetectionService;
-            bha = dynamicAlert;
+            _dynamicAlert = dynamicAlert;
 
             if (_userEnrolmentRepository.IsEditModeActive)
             {
@@ -546,7 +546,7 @@ namespace Syrovex.ViewModels.UserEnrollment
             if (LocalPropertiesStorage.GetIsSyncRunning())
             {
                 // Blocks the save while a sync runs, so token writes do not overlap with the sync.
-                bha.ShowIconDialog("Sync In Progress", "Data sync in progress... please wait for sync to complete.", Core.IconType.OrangeExclamation, false, 5, "OK", "");
+                _dynamicAlert.ShowIconDialog("Sync In Progress", "Data sync in progress... please wait for sync to complete.", Core.IconType.OrangeExclamation, false, 5, "OK", "");
                 return true;
             }
             return false;

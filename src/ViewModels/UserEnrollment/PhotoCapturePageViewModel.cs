@@ -140,7 +140,7 @@ namespace Syrovex.ViewModels.UserEnrollment
             SignCompletedCommand = new DelegateCommand(OnSignCompleted);
             restService = new RestService();
             _userEnrolmentRepository.IsCameraPageForEnrol = true;
-            this.bha = dynamicAlert;
+            this._dynamicAlert = dynamicAlert;
         }
 
         public override void CancelYesClicked()
@@ -310,14 +310,14 @@ namespace Syrovex.ViewModels.UserEnrollment
                         {
                             _isShowSyncStatus = true;
                             this.IsSyncMessageVisible = true;
-                            bool result = await this.bha.ShowIconDialog("Sync In Progress", "Data sync in progress... please wait or cancel sync.",
+                            bool result = await this._dynamicAlert.ShowIconDialog("Sync In Progress", "Data sync in progress... please wait or cancel sync.",
                                                                         IconType.OrangeExclamation, false, 5, "Wait", "Cancel Sync");
                             if (!result)
                             {
                                 var isCanceling = DatabaseSyncHelper.AttemptSyncCancel();
                                 if (!isCanceling)
                                 {
-                                    await this.bha.ShowIconDialog("Sync In Progress",
+                                    await this._dynamicAlert.ShowIconDialog("Sync In Progress",
                                                                     "Sorry, but sync is at critical stage and can't be cancelled.",
                                                                         IconType.OrangeExclamation, false, 5, "OK", "");
                                 }
@@ -475,8 +475,8 @@ namespace Syrovex.ViewModels.UserEnrollment
                 // an earlier step.
                 if (_userEnrolmentRepository.IsUpdateDataProtection)
                 {
-                    bool isHSUpdated = await enrolmentDBManager.UpdateUserLocation(userId);
-                    if (!isHSUpdated)
+                    bool isDataProtectionUpdated = await enrolmentDBManager.UpdateUserLocation(userId);
+                    if (!isDataProtectionUpdated)
                     {
                         LocalPropertiesStorage.WriteInLocalLog("New Enrolment failed at update user_locations for User:" +
                             _userEnrolmentRepository.FirstName + " " + _userEnrolmentRepository.LastName + ", Id:" + _userEnrolmentRepository.UserID);

@@ -90,7 +90,7 @@ namespace Syrovex.ViewModels.UserEnrollment
             //stores fingerprint instance to to performfingerprint operations//
             _fingerprintSyncService = DependencyService.Get<IFingerprintSyncService>();
             int MaxNumberOfTemplates = _fingerprintSyncService.GetMaxTemplateOnDevice();
-            int CountOfSignedInID = _fingerprintSyncService.GetFingerPrintCountInDB();
+            int fingerprintCount = _fingerprintSyncService.GetFingerPrintCountInDB();
             RetryButtonCommand = new Command(RetryButtonClicked);
             EnrolButtonCommand = new Command(EnrolButtonClicked);
 
@@ -98,7 +98,7 @@ namespace Syrovex.ViewModels.UserEnrollment
             // Capacity is reached when the stored count equals or exceeds the device maximum, e.g.
             // 500 of 500; enrolment is then blocked and only the retry guidance is shown, leaving
             // MessageTwo unset.
-            if (!(CountOfSignedInID < MaxNumberOfTemplates))
+            if (!(fingerprintCount < MaxNumberOfTemplates))
             {
                 IsEnabledNext = false;
                 IsWarningVisible = true;
