@@ -1691,8 +1691,7 @@ namespace Syrovex.Database
             try
             {
                 string query = "SELECT * FROM tblTimeLogs";
-                List<TimeLogsModel> x = await databaseAsync.QueryAsync<TimeLogsModel>(query);
-                return x;
+                return await databaseAsync.QueryAsync<TimeLogsModel>(query);
             }
             catch (SQLiteException ex)
             {
@@ -2331,9 +2330,7 @@ namespace Syrovex.Database
 
                 List<LocationWBSTable> list = await databaseAsync.QueryAsync<LocationWBSTable>(query, zoneId);
 
-                var zones = new ObservableCollection<LocationWBSTable>(list);
-
-                return zones;
+                return new ObservableCollection<LocationWBSTable>(list);
             }
             catch (SQLiteException ex)
             {
@@ -2908,7 +2905,7 @@ namespace Syrovex.Database
             {
                 List<string> tableColumns = new List<string>() { "first_name", "last_name", "supplier_name", "user_guid", "supplier_guid" };
 
-                List<SQLiteConnection.ColumnInfo> tableInfo = ((SQLiteConnection)databaseAsync.GetConnection()).GetTableInfo(tableName);
+                List<SQLiteConnection.ColumnInfo> tableInfo = databaseAsync.GetConnection().GetTableInfo(tableName);
                 foreach (SQLiteConnection.ColumnInfo column in tableInfo)
                 {
                     if (!column.Name.Equals("z_rv"))

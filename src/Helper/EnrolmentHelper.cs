@@ -84,7 +84,7 @@ namespace Syrovex.Helper
             {
                 if (userId >= 0)
                 {
-                    bool x = await dbManager.UpdateUserByPhoto(userId, _userEnrolRepository.CapturePhoto);
+                    await dbManager.UpdateUserByPhoto(userId, _userEnrolRepository.CapturePhoto);
                 }
                 else
                 {

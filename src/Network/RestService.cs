@@ -560,8 +560,7 @@ namespace Syrovex.Network
                     if (response.IsSuccessStatusCode || response.StatusCode == System.Net.HttpStatusCode.BadRequest)
                     {
                         string content = await response.Content.ReadAsStringAsync();
-                        var EmailMobileVerificationResponseModel = JsonConvert.DeserializeObject<EmailMobileVerificationResponseModel>(content);
-                        return EmailMobileVerificationResponseModel;
+                        return JsonConvert.DeserializeObject<EmailMobileVerificationResponseModel>(content);
                     }
                   
                 }
@@ -599,8 +598,7 @@ namespace Syrovex.Network
                     if (response.IsSuccessStatusCode || response.StatusCode == System.Net.HttpStatusCode.BadRequest)
                     {
                         string content = await response.Content.ReadAsStringAsync();
-                        var EmailMobileVerificationResponseModel = JsonConvert.DeserializeObject<EmailMobileVerificationResponseModel>(content);
-                        return EmailMobileVerificationResponseModel;
+                        return JsonConvert.DeserializeObject<EmailMobileVerificationResponseModel>(content);
                     }
 
                 }

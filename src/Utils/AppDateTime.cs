@@ -125,10 +125,9 @@ namespace Syrovex.Utils
                     // Rebuilding from the parts drops any sub-second ticks before subtracting.
                     var tStartTime = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day, fromDate.Hour, fromDate.Minute, fromDate.Second);
 
-                    var tStartDate = tStartTime;
                     var tEndDate = new DateTime(toDate.Year, toDate.Month, toDate.Day, toDate.Hour, toDate.Minute, toDate.Second);
 
-                    var differenceInTime = tEndDate - tStartDate;
+                    var differenceInTime = tEndDate - tStartTime;
                     var hours = differenceInTime.Hours;
                     var minutes = differenceInTime.Minutes;
                     var seconds = differenceInTime.Seconds;

@@ -530,7 +530,7 @@ namespace Syrovex.ViewModels
                 }
                 else
                 {
-                    var zonesList = (IEnumerable<LocationDetailsModel>)await DatabaseManager.GetInstance().GetAllLocationZones();
+                    var zonesList = await DatabaseManager.GetInstance().GetAllLocationZones();
                     if (AppSettingsRepository.GetInstance().CaptureWBS == (int)Core.CaptureWBS.AtSignIn && zonesList.Any())
                     {
                         await _navigationService.NavigateAsync("LabourTrackingPage?Page=Sign in");
@@ -556,7 +556,7 @@ namespace Syrovex.ViewModels
                 }
                 else
                 {
-                    var zonesList = (IEnumerable<LocationDetailsModel>)await DatabaseManager.GetInstance().GetAllLocationZones();
+                    var zonesList = await DatabaseManager.GetInstance().GetAllLocationZones();
                     if (AppSettingsRepository.GetInstance().CaptureWBS == (int)Core.CaptureWBS.AtSignOut && zonesList.Any())
                     {
                         await _navigationService.NavigateAsync("LabourTrackingPage?Page=Sign out");

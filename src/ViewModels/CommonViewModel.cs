@@ -189,10 +189,9 @@ namespace Syrovex.ViewModels
         {
             try
             {
-                bool isEnrollmentPage = isEnrollment;
                 bool countDownEnabledForEnrolment = Syrovex.Utils.AppSettingsRepository.GetInstance().CountdownEnabledForEnrolment;
                 bool countDownEnabledForAttendance = Syrovex.Utils.AppSettingsRepository.GetInstance().CountdownEnabledForSignInOut;
-                bool CountdownEnabled = (isEnrollmentPage && countDownEnabledForEnrolment) || (!isEnrollmentPage && countDownEnabledForAttendance);
+                bool CountdownEnabled = (isEnrollment && countDownEnabledForEnrolment) || (!isEnrollment && countDownEnabledForAttendance);
                 LocalPropertiesStorage.WriteInLocalLog("CommonViewModel -> ShowCountdownTimer -> Enabled -> " + CountdownEnabled.ToString());
                 AppCenterLogging.LogEvent("CommonViewModel -> ShowCountdownTimer -> Enabled -> " + CountdownEnabled.ToString());
                 if (CountdownEnabled)

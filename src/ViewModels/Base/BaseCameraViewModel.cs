@@ -87,8 +87,8 @@ namespace Syrovex.ViewModels.Base
             // later inside the timer callbacks are not caught here.
             try
             {
-                bool countdownEnabledForEnrollment = Convert.ToBoolean(isEnrollment && AppSettingsRepository.GetInstance().CountdownEnabledForEnrolment);
-                bool countdownEnabledForSignIn = Convert.ToBoolean(!isEnrollment && AppSettingsRepository.GetInstance().CountdownEnabledForSignInOut);
+                bool countdownEnabledForEnrollment = isEnrollment && AppSettingsRepository.GetInstance().CountdownEnabledForEnrolment;
+                bool countdownEnabledForSignIn = !isEnrollment && AppSettingsRepository.GetInstance().CountdownEnabledForSignInOut;
                 bool _countdownEnabled = countdownEnabledForEnrollment || countdownEnabledForSignIn;
 
                 LocalPropertiesStorage.WriteInLocalLog("CommonViewModel -> ShowCountdownTimer -> Enabled -> " + _countdownEnabled.ToString());

@@ -418,7 +418,7 @@ namespace Syrovex.ViewModels.Evacuation
                 {
                     foreach (OperativeDetailModel model in _selectedOperativesDict.Values)
                     {
-                        if (model.supplier_name.ToLower().Contains(searchString.ToLower()) || model.FullName.ToString().ToLower().Contains(searchString.ToLower()))
+                        if (model.supplier_name.ToLower().Contains(searchString.ToLower()) || model.FullName.ToLower().Contains(searchString.ToLower()))
                         {
                             operatives.Add(model);
                         }

@@ -608,7 +608,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                                 {
                                     _userRepository.temp_user_guid = Guid.NewGuid().ToString();
                                 }
-                                requestModel.user_guid = _userRepository.temp_user_guid.ToString();
+                                requestModel.user_guid = _userRepository.temp_user_guid;
                                 requestModel.first_name = FirstName;
                                 EmailMobileVerificationResponseModel mobileResult = await restService.VerificationForMobile(requestModel);
                                 if (mobileResult != null)
@@ -652,7 +652,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                             {
                                 _userRepository.temp_user_guid = Guid.NewGuid().ToString();
                             }
-                            requestModel.user_guid = _userRepository.temp_user_guid.ToString();
+                            requestModel.user_guid = _userRepository.temp_user_guid;
                             requestModel.first_name = FirstName;
                             EmailMobileVerificationResponseModel emailResult = await restService.VerificationForEmail(requestModel);
                             IsLoading = false;

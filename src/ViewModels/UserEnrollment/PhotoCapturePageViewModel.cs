@@ -604,7 +604,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                             mobileVerificationRequestModel.country_code =  this.PickerSelectedItem.country_code_alpha2;
                             mobileVerificationRequestModel.mobile_number = _userEnrolmentRepository.Mobile;
                             mobileVerificationRequestModel.client_id = this.PickerSelectedItem.client_id.ToString();
-                            mobileVerificationRequestModel.user_guid = _userEnrolmentRepository.temp_user_guid.ToString();
+                            mobileVerificationRequestModel.user_guid = _userEnrolmentRepository.temp_user_guid;
                             mobileVerificationRequestModel.first_name = _userEnrolmentRepository.FirstName;
                             _userEnrolmentRepository.UserID = userID;
                             var mobileResult = await restService.VerificationForMobile(mobileVerificationRequestModel);
@@ -658,7 +658,7 @@ namespace Syrovex.ViewModels.UserEnrollment
                         var emailVerificationRequestModel = new EmailVerificationRequestModel();
                         emailVerificationRequestModel.email = _userEnrolmentRepository.Email;
                         emailVerificationRequestModel.client_id = LocalPropertiesStorage.GetClientId().ToString();
-                        emailVerificationRequestModel.user_guid = _userEnrolmentRepository.temp_user_guid.ToString();
+                        emailVerificationRequestModel.user_guid = _userEnrolmentRepository.temp_user_guid;
                         emailVerificationRequestModel.first_name = _userEnrolmentRepository.FirstName;
                         var emailResult = await restService.VerificationForEmail(emailVerificationRequestModel);
                         IsLoading = false;
