@@ -796,8 +796,8 @@ namespace Syrovex.Database
                     string config = deviceModel.config_settings;
                     if (!string.IsNullOrEmpty(config))
                     {
-                        string[] oss = config.Split(';');
-                        foreach (string data in oss)
+                        string[] configEntries = config.Split(';');
+                        foreach (string data in configEntries)
                         {
                             try
                             {
@@ -1084,9 +1084,9 @@ namespace Syrovex.Database
 
                 if (!string.IsNullOrEmpty(globalSettings))
                 {
-                    string[] oss = globalSettings.Split(';');
+                    string[] configEntries = globalSettings.Split(';');
 
-                    foreach (string data in oss)
+                    foreach (string data in configEntries)
                     {
                         try
                         {
@@ -1221,12 +1221,12 @@ namespace Syrovex.Database
         /// \param int visitTypeId The primary key for visitType.
         /// \return bool
         /// </summary>
-        internal async Task<bool> UpdateUserByVisitPurpose(int userId, int visitId)
+        internal async Task<bool> UpdateUserByVisitPurpose(int userId, int visitTypeId)
         {
             try
             {
                 string query = "UPDATE tblUsers SET visit_type_id = ? WHERE user_id = ?";
-                int x = await databaseAsync.ExecuteAsync(query, visitId, userId);
+                int x = await databaseAsync.ExecuteAsync(query, visitTypeId, userId);
                 return x > 0;
             }
             catch (SQLiteException ex)
@@ -2847,23 +2847,23 @@ namespace Syrovex.Database
          * \brief To insert into device logs table
          * \param deviceId - device id
          * \param smallMsg - small msg with max length of 32 characters
-         * \param fullMsf - full msg with max length of 128 characters
+         * \param fullMsg - full msg with max length of 128 characters
          * \param typeId - indicate the info,warning,error,etc
          * \return bool
          * */
-        public async Task<bool> InsertToDeviceLogs(int deviceId, string smallMsg, string fullMsf, int typeId)
+        public async Task<bool> InsertToDeviceLogs(int deviceId, string smallMsg, string fullMsg, int typeId)
         {
             try
             {
-                if (fullMsf == null) fullMsf = "";
+                if (fullMsg == null) fullMsg = "";
 
-                if (fullMsf != null && fullMsf.Length > 128)
+                if (fullMsg != null && fullMsg.Length > 128)
                 {
-                    fullMsf = fullMsf.Substring(0, 127);
+                    fullMsg = fullMsg.Substring(0, 127);
                 }
                 string query = "INSERT INTO tblDeviceLogs (log_type_id, device_id, log_date, short_description, full_description) VALUES (?, ?, ?, ?, ?)";
 
-                int x = await databaseAsync.ExecuteAsync(query, typeId, deviceId, AppDateTime.GetCurrentDateTimeString("yyyy-MM-dd HH:mm:ss.fffffff"), smallMsg, fullMsf);
+                int x = await databaseAsync.ExecuteAsync(query, typeId, deviceId, AppDateTime.GetCurrentDateTimeString("yyyy-MM-dd HH:mm:ss.fffffff"), smallMsg, fullMsg);
                 return x > 0;
             }
             catch (SQLiteException ex)

@@ -18,12 +18,12 @@ namespace Syrovex.Database
         private IGeoLocationService _geoLocationService;
         SignInSignOutRepository SignInSignOutRepository;
 
-        public SignInOutUtil(ISignInOutCallback callback, DatabaseManager database, IGeoLocationService geoLocationService, SignInSignOutRepository signOutRepository)
+        public SignInOutUtil(ISignInOutCallback callback, DatabaseManager database, IGeoLocationService geoLocationService, SignInSignOutRepository signInSignOutRepository)
         {
             this._signInOutCallback = callback;
             this._database = database;
             this._geoLocationService = geoLocationService;
-            this.SignInSignOutRepository = signOutRepository;
+            this.SignInSignOutRepository = signInSignOutRepository;
         }
         public async System.Threading.Tasks.Task UpdateOnSignInTime()
         {
