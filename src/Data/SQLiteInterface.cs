@@ -120,6 +120,7 @@ namespace Syrovex.Data
                     mod.SetColumnProperties(ii, colname, coltype, notnull == 1, pk == 1);
                     ii++;
                 }
+                raw.sqlite3_finalize(colselector);
                 // Counts columns without z_rv, e.g. a table with id, name and z_rv gives 2.
                 mod.NumberOfColumns = ii;
                 _referenceModel = mod;
@@ -162,21 +163,23 @@ namespace Syrovex.Data
         }
 
         /// <summary>
-        /// Prepared once for the first table read, then reused on later calls.
+        /// Prepared for the table read last, then reused while later calls read the same table.
         /// </summary>
         sqlite3_stmt select_row = null;
+        string select_row_table = null;
         public UIModel LoadSingleRow(string tableName, long rowid)
         {
             UIModel mod = GetUIModel(tableName);
 
             int rc = raw.SQLITE_OK;
             // prepare
-            if (select_row == null)
+            if (select_row == null || select_row_table != tableName)
             {
-                // The statement text holds the table name, so later calls reuse the first table's
-                // query.
+                // The statement text holds the table name, so another table needs its own query.
+                if (select_row != null) raw.sqlite3_finalize(select_row);
                 rc = raw.sqlite3_prepare_v2(_dbconn, string.Format("SELECT _ROWID_, * from {0} WHERE _ROWID_ = ?;", QuoteIdentifier(tableName)), out select_row);
                 CheckReturnCode(_dbconn, rc);
+                select_row_table = tableName;
             }
             // bind
             rc = raw.sqlite3_bind_int64(select_row, 1, rowid);
@@ -189,9 +192,6 @@ namespace Syrovex.Data
                     mod.RowID = raw.sqlite3_column_int64(select_row, 0);
                     int colCount = raw.sqlite3_column_count(select_row);
                     mod.Table = tableName;
-                    // Column count minus rowid minus z_rv, e.g. 5 result columns give 3 model
-                    // columns.
-                    mod.NumberOfColumns = colCount - 1 - 1; // -1 for rowid, -1 because z_rv is hidden
                     // Starts at 1 for the rowid column and grows past each z_rv, so the result
                     // index maps back to the model index.
                     int zrv_shift = 1;
@@ -217,6 +217,9 @@ namespace Syrovex.Data
                             mod.SetColumnValue(i - zrv_shift, raw.sqlite3_column_text(select_row, i).utf8_to_string());
                         }
                     }
+                    // Column count minus rowid minus any z_rv, e.g. 5 result columns with z_rv give 3
+                    // model columns.
+                    mod.NumberOfColumns = colCount - zrv_shift;
                     // Freshly loaded values must not count as edits when saved.
                     mod.ResetDirtyState();
                 }
@@ -303,13 +306,14 @@ namespace Syrovex.Data
 
                 rc = raw.sqlite3_step(inserter);
                 CheckReturnCode(_dbconn, rc);
+                raw.sqlite3_finalize(inserter);
             }
         }
 
         private void BindStatementParam(sqlite3_stmt stmt, int paramIndex, UIModel mod, column_properties prop)
         {
-            // The value is bound only for text, int and real types; any other type leaves the
-            // parameter unbound, so it is stored as NULL.
+            // Int and real types are bound as numbers; any other type (varchar(n), text(n), blob...)
+            // is bound as text and stored with the column's affinity.
             if (prop.type.ToLower() == "text")
             {
                 string value = "";
@@ -326,6 +330,10 @@ namespace Syrovex.Data
             {
                 double value = double.Parse((string)mod.GetValue(prop.propValue));
                 raw.sqlite3_bind_double(stmt, paramIndex, value);
+            }
+            else
+            {
+                raw.sqlite3_bind_text(stmt, paramIndex, (string)mod.GetValue(prop.propValue));
             }
         }
 

@@ -2697,7 +2697,7 @@ namespace Syrovex.Database
          * \brief To Insert multiple UserPPE data into tblUserPPE
          * \param user id
          * \param IEnumerable<UserPPEModel> ppe type list
-         * \return void
+         * \return Task
          * */
         async internal Task InsertUserPPEData(int userID, int locationId, IEnumerable<UserPPEModel> ppeTypes)
         {

@@ -105,6 +105,39 @@ namespace Syrovex.Tests
             Assert.NotSame(rows[1], list[1]);
         }
 
+        // The row browser reads one table after another, saves edited and new rows of any declared type, and closes.
+        [Fact]
+        public void RowBrowserReadsAndSavesRowsOfEachTable()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "syrovex-rows-" + Guid.NewGuid().ToString("N") + ".db");
+            using (var create = new SqliteConnection("Data Source=" + path + ";Pooling=False"))
+            {
+                create.Open();
+                var cmd = create.CreateCommand();
+                cmd.CommandText = "CREATE TABLE t (id INTEGER PRIMARY KEY, name TEXT, z_rv INTEGER); INSERT INTO t VALUES (1, 'row 1', 0);" +
+                                  "CREATE TABLE u (id INTEGER PRIMARY KEY, code varchar(20), note text(40)); INSERT INTO u VALUES (1, 'A', 'first');";
+                cmd.ExecuteNonQuery();
+            }
+            var db = new SQLiteInterface(path);
+            Assert.Equal("row 1", db.LoadSingleRow("t", 1).Column1);
+            UIModel row = db.LoadSingleRow("u", 1);
+            Assert.Equal(("A", "first", 3), (row.Column1, row.Column2, row.NumberOfColumns));
+            row.Column1 = "B";
+            db.SaveUIModel(row);
+            UIModel added = db.GetUIModel("u");
+            added.Column1 = "C";
+            added.Column2 = "second";
+            db.SaveUIModel(added);
+            db.Dispose();
+            // Closed means the file is no longer open in this process (a connection with statements left open stays).
+            Assert.DoesNotContain(path, Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget));
+            using var check = new SqliteConnection("Data Source=" + path);
+            check.Open();
+            var read = check.CreateCommand();
+            read.CommandText = "SELECT group_concat(code || ' ' || note, ', ') FROM (SELECT * FROM u ORDER BY id)";
+            Assert.Equal("B first, C second", read.ExecuteScalar());
+        }
+
         /// <summary>Changes one device setting the way the app does (config string in tblDevices, settings reloaded).</summary>
         static void Setting(string key, string value) =>
             Assert.True(DatabaseManager.GetInstance().UpdateConfigSettingInDeviceTable(new Dictionary<string, string> { { key, value } }, true).GetAwaiter().GetResult());
